@@ -1,0 +1,289 @@
+using Carbon.Core.Collections;
+using Carbon.Core.Rendering;
+using Carbon.Core.Services;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+namespace Carbon.Core.Unity
+{
+    public partial class CarbonResolutionSettings : ISetUp, IUpdate, IUse<IUpdateRegistry>, IResolutionSettings
+    {
+        /// <summary>
+        /// The number of frames to wait after a resize before acting on it.
+        /// </summary>
+        private const int kResizeFrameWait = 2;
+        /// <summary>
+        /// The tolerance used when comparing aspect ratios; 16/9 and 1.7778 differ by about
+        /// 0.00002, which counts as equal.
+        /// </summary>
+        private const float kAspectRatioComparisonThreshold = 0.001f;
+        private const float kDefaultAspectRatio = 16.0f / 9.0f;
+        private const bool kForceAspectRatioByDefault = false;
+
+        private IUpdateRegistry mUpdateRegistry;
+
+        private ConfigStringVar mResolutionSetting;
+        private ConfigBoolVar mFullscreenSetting;
+        private ConfigIntVar mRefreshRateSetting;
+        private bool mForceAspectRatio;
+        private float mTargetAspectRatio;
+        private string mConfigCategory;
+        private string mConfigResolution;
+        private string mConfigFullscreen;
+        private string mRefreshRate;
+
+        private readonly Collection<string> mSelectableResolutions;
+        private readonly Collection<string> mSelectableRefreshRates;
+
+        private int mFrameWait;
+        private Dictionary<string, IntVector2> mResolutionsByName;
+        private int previous;
+        private bool modeSwitchPending;
+        private IntVector2 target;
+        private Action OnChangeRequested;
+
+        public int RefreshRate
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private set;
+        }
+
+        public bool Fullscreen
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private set;
+        }
+
+        public IntVector2 Resolution
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private set;
+        }
+
+        public Action OnResolutionChanged
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set;
+        }
+
+        public Collection<string> AvailableResolutions
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return mSelectableResolutions; }
+        }
+
+        public Collection<string> AvailableRefreshRates
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return mSelectableRefreshRates; }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool ValidateResolution(int width, int height)
+        {
+            return mResolutionsByName.ContainsKey(mResolutionSetting.val);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ResolutionChanged()
+        {
+            if (mResolutionsByName.ContainsKey(mResolutionSetting.val))
+            {
+                IntVector2 resolution = mResolutionsByName[mResolutionSetting.val];
+                mConfigResolution = mResolutionSetting.val;
+
+                // A setting equal to the target aspect ratio text, such as "1.777778", stands for
+                // aspect mode rather than a named size. While a mode switch is pending, new
+                // requests are ignored.
+                if ((resolution.x != Resolution.x || resolution.y != Resolution.y) && mResolutionSetting.val != mTargetAspectRatio.ToString() && modeSwitchPending == false)
+                {
+                    RefreshRate = mRefreshRateSetting.val;
+                    Resolution = resolution;
+
+                    target = Resolution;
+                    Screen.SetResolution(Resolution.x, Resolution.y, Fullscreen);
+                    // The width is recorded right after the request so that Update does not take
+                    // this change for an outside resize.
+                    previous = Screen.width;
+                    OnChangeRequested();
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void FullscreenChanged()
+        {
+            Fullscreen = mFullscreenSetting.val;
+            mConfigFullscreen = mFullscreenSetting.val.ToString();
+
+            if (Screen.fullScreen != mFullscreenSetting.val)
+            {
+                Screen.fullScreen = mFullscreenSetting.val;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void SetChangeResolutionCallback()
+        {
+            OnChangeRequested = () =>
+            {
+                float aspectRatio = mForceAspectRatio ? mTargetAspectRatio : UnityEngine.Screen.width / (float)UnityEngine.Screen.height;
+                // In aspect mode the height comes from the first enumerated resolution. Otherwise
+                // the setting must be a key in the map, or the lookup throws.
+                int height = mResolutionSetting.val == mTargetAspectRatio.ToString() ? height = mResolutionsByName[mResolutionsByName.Keys.ToArray()[0]].y : mResolutionsByName[mResolutionSetting.val].y;
+                // With height 1080 and aspect 16/9 this gives width (int)1920.0 = 1920; the cast
+                // truncates any fraction.
+                int width = (int)(height * aspectRatio);
+
+                if (mResolutionSetting.val == mTargetAspectRatio.ToString())
+                {
+                    Screen.SetResolution(width, height, Screen.fullScreen);
+                }
+                else if (target.x == Screen.width)
+                {
+                    Screen.SetResolution(Screen.width, (int)(Screen.width / aspectRatio), Screen.fullScreen);
+                }
+                else if (target.y == Screen.height)
+                {
+                    Screen.SetResolution((int)(Screen.height * aspectRatio), (int)(Screen.height), Screen.fullScreen);
+                }
+                else
+                {
+                    Screen.SetResolution(width, height, Screen.fullScreen);
+                }
+
+                if (OnResolutionChanged != null)
+                {
+                    OnResolutionChanged();
+                }
+
+                WorkaroundCoroutineRunner.Instance.Run(WaitForResolutionChange());
+            };
+
+            mResolutionSetting.OnChanged += ResolutionChanged;
+            mFullscreenSetting.OnChanged += FullscreenChanged;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private string GetResolutionString(Resolution resolution)
+        {
+            return resolution.width + " x " + resolution.height;
+        }
+
+        //Callbacks.
+
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUpdate.Update()
+        {
+            // Polling the width catches resizes that were not requested here; the pending flag
+            // makes sure only one wait coroutine runs at a time.
+            if (Screen.width != previous)
+            {
+                previous = Screen.width;
+
+                if (!modeSwitchPending)
+                {
+                    modeSwitchPending = true;
+
+                    WorkaroundCoroutineRunner.Instance.Run(WaitForOrientationChange());
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Bind(IUpdateRegistry service)
+        {
+            mUpdateRegistry = service;
+            mUpdateRegistry.Register(this);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Unbind(IUpdateRegistry service)
+        {
+            mUpdateRegistry.Unregister(this);
+            mUpdateRegistry = null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void ISetUp.SetUp()
+        {
+            mForceAspectRatio = kForceAspectRatioByDefault;
+            mTargetAspectRatio = kDefaultAspectRatio;
+
+            // Screen.resolutions can list the same width and height more than once, for example at
+            // different refresh rates. The map keeps one entry per name, but the selectable list
+            // adds every duplicate.
+            foreach (Resolution resolution in Screen.resolutions)
+            {
+                string resolutionName = GetResolutionString(resolution);
+                IntVector2 resolutionValue = new IntVector2(resolution.width, resolution.height);
+
+                mResolutionsByName[resolutionName] = resolutionValue;
+                mSelectableResolutions.Add(resolutionName);
+            }
+
+            Fullscreen = mFullscreenSetting.val;
+            mConfigFullscreen = mFullscreenSetting.val.ToString();
+
+            IntVector2 resolutionFromConfig;
+
+            //Save aspect ratio as a config option.
+            if (mResolutionSetting.val == mTargetAspectRatio.ToString())
+            {
+                resolutionFromConfig = mResolutionsByName[mResolutionsByName.Keys.ToArray()[0]];
+            }
+            else
+            {
+                // This throws KeyNotFoundException when the saved setting is not a resolution this
+                // display reports.
+                resolutionFromConfig = mResolutionsByName[mResolutionSetting.val];
+            }
+
+            Resolution = resolutionFromConfig;
+
+            mConfigResolution = mResolutionSetting.val;
+
+            // The callback and the change handlers must be set up before any coroutine below can
+            // fire a change.
+            SetChangeResolutionCallback();
+
+            if (!ValidateResolution(resolutionFromConfig.x, resolutionFromConfig.y))
+            {
+                WorkaroundCoroutineRunner.Instance.Run(WaitForResolutionSet());
+                UnityEngine.Debug.LogWarningFormat(
+                    "Resolution {0} is not supported. Setting to default.",
+                    new IntVector2(resolutionFromConfig.x, resolutionFromConfig.y).ToString());
+            }
+            else
+            {
+                UnityEngine.Debug.LogFormat(
+                        "Resolution {0} at {1} hz supported. Setting to target resolution.",
+                        new IntVector2(resolutionFromConfig.x, resolutionFromConfig.y).ToString(),
+                        mRefreshRateSetting.val
+                    );
+
+                WorkaroundCoroutineRunner.Instance.Run(WaitForResolutionSet());
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void ISetUp.TearDown()
+        {
+            mResolutionSetting.OnChanged -= ResolutionChanged;
+            mFullscreenSetting.OnChanged -= FullscreenChanged;
+        }
+    }
+}

@@ -1,0 +1,27 @@
+namespace Carbon.Core.Unity
+{
+    using UnityEngine;
+    using UnityObjectPoolAttributes = Carbon.Core.Attributes.UnityObjectPoolAttributes;
+
+    /// <summary>
+    /// Picks the pool type by prefab kind: typed script prefabs get a typed pool, plain GameObjects
+    /// a GameObject pool.
+    /// </summary>
+    public sealed class DefaultPrefabPoolFactory : IPrefabPoolFactory
+    {
+        /// <summary>
+        /// Constraint requires a Unity object that is also pool-aware.
+        /// </summary>
+        public PrefabPoolBase CreatePrefabPoolFor<TPoolableType>(TPoolableType prefab, UnityObjectPoolAttributes.PoolsSpawnProperties spawnPoolProperties)
+            where TPoolableType : Object, IPoolAwareScript
+        {
+            return new UnityPrefabPool<TPoolableType>(prefab, spawnPoolProperties);
+        }
+
+
+        public PrefabPoolBase CreatePrefabPoolFor(GameObject prefab, UnityObjectPoolAttributes.PoolsSpawnProperties spawnPoolProperties)
+        {
+            return new UnityGameObjectPrefabPool(prefab, spawnPoolProperties);
+        }
+    }
+}

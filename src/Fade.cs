@@ -1,0 +1,49 @@
+using UnityEngine;
+
+public class Fade : MonoBehaviour
+{
+    public float       Duration    = 0.125f;
+    public float       TargetAlpha = 1f;
+    public CanvasGroup group;
+
+    public float Alpha
+    {
+        get => group.alpha;
+        set => group.alpha = value;
+    }
+
+    protected void Awake()
+    {
+        group = this.GetComponent<CanvasGroup>();
+    }
+
+    public void In()
+    {
+        enabled = true;
+    }
+
+    public void Out()
+    {
+    }
+
+    public void SetAlpha(float alpha)
+    {
+        TargetAlpha = alpha;
+        Alpha       = alpha;
+    }
+
+    private void Update()
+    {
+        if (Alpha != TargetAlpha)
+        {
+            // Alpha moves by Duration/0.125 per second, so the default 0.125 takes one second from
+            // 0 to 1.
+            Alpha = Mathf.MoveTowards(Alpha, TargetAlpha, Duration * Time.deltaTime / 0.125f);
+        }
+        else
+        {
+            // Stops updating at the target; In turns it back on.
+            enabled = false;
+        }
+    }
+}
