@@ -69,13 +69,7 @@ namespace Carbon.Core.Unity
             private set;
         }
 
-        public Action OnResolutionChanged
-        {
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            get;
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            set;
-        }
+        public event Action<IntVector2> OnResolutionChanged;
 
         public Collection<string> AvailableResolutions
         {
@@ -165,7 +159,7 @@ namespace Carbon.Core.Unity
 
                 if (OnResolutionChanged != null)
                 {
-                    OnResolutionChanged();
+                    OnResolutionChanged(Resolution);
                 }
 
                 WorkaroundCoroutineRunner.Instance.Run(WaitForResolutionChange());

@@ -23,7 +23,7 @@ namespace Carbon.Core.Unity
             public System.Action EntryPoint;
             public readonly Action<Exception> ExceptionHandler;
             public readonly ProfilerHooks ProfilingHooks;
-            public readonly WaitForSecondsRealtime WaitForSecondsRealtime;
+            public readonly UnityEngine.WaitForSecondsRealtime WaitForSecondsRealtime;
             public int PeriodMS;
             public long LastEntryTimestamp;
 

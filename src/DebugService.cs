@@ -105,7 +105,7 @@ namespace Carbon.Core.Unity
         private int mOffsetFromTop;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void OnGUI()
+        public void DrawIMGUI()
         {
             // Lock and Unlock bracket the whole draw and must stay paired; an exception thrown in
             // between skips the Unlock.

@@ -1,7 +1,6 @@
 namespace Carbon.Core.Unity
 {
     using UnityEngine;
-    using UnityObjectPoolAttributes = Carbon.Core.Attributes.UnityObjectPoolAttributes;
 
     /// <summary>
     /// Picks the pool type by prefab kind: typed script prefabs get a typed pool, plain GameObjects
@@ -10,10 +9,10 @@ namespace Carbon.Core.Unity
     public sealed class DefaultPrefabPoolFactory : IPrefabPoolFactory
     {
         /// <summary>
-        /// Constraint requires a Unity object that is also pool-aware.
+        /// Constraint requires a MonoBehaviour that is also pool-aware, as UnityPrefabPool does.
         /// </summary>
         public PrefabPoolBase CreatePrefabPoolFor<TPoolableType>(TPoolableType prefab, UnityObjectPoolAttributes.PoolsSpawnProperties spawnPoolProperties)
-            where TPoolableType : Object, IPoolAwareScript
+            where TPoolableType : MonoBehaviour, IPoolAwareScript
         {
             return new UnityPrefabPool<TPoolableType>(prefab, spawnPoolProperties);
         }

@@ -33,7 +33,7 @@ namespace Carbon.Core.Unity
         /// </summary>
         private struct RBCache
         {
-            private Vector3 mTranslate;
+            private UnityEngine.Vector3 mTranslate;
 
             private Quaternion mRotate;
 
@@ -460,7 +460,7 @@ namespace Carbon.Core.Unity
             /// </summary>
             [NonSerialized] public ParticleSystem.MinMaxCurve OriginalParticleScale;
 
-            [NonSerialized] public Vector3 OriginalShapeScale;
+            [NonSerialized] public UnityEngine.Vector3 OriginalShapeScale;
 
             [NonSerialized] public ParticleSystem.MinMaxGradient OriginalColor;
         };
@@ -808,6 +808,18 @@ namespace Carbon.Core.Unity
         }
 
         private PrefabPoolBase mSpawnedFrom;
+
+        Transform IPoolAwareScript.InstanceParent { get; set; }
+
+        UnityEngine.Object IPoolAwareScript.AuthoredPrefab { get { return mSpawnedFrom != null ? mSpawnedFrom.PrefabObject : null; } }
+
+        void IPoolAwareScript.OnInstanceCreated() { }
+
+        void IPoolAwareScript.OnPostActivationStage() { ((IPoolAwareScript) this).OnSpawned(null); }
+
+        void IPoolAwareScriptWithArgs<FXSpawnOptions>.OnPostActivationStage(FXSpawnOptions args) { ((IPoolAwareScriptWithArgs<FXSpawnOptions>) this).OnSpawned(args, null); }
+
+        void IPoolAwareScript.OnDisableStage() { ((IPoolAwareScript) this).OnDespawned(FXSpawnOptions.kDefault); }
 
         #endregion
 

@@ -77,6 +77,6 @@ namespace Carbon.Core.Unity
             return Quaternion.Euler(new Vector3(0.0f, -(float)e64.y, 0.0f));
         }
 
-        public static readonly Vector3 DefaultSimForward = Vector3.forward;
+        public static readonly UnityEngine.Vector3 DefaultSimForward = UnityEngine.Vector3.forward;
     }
 }

@@ -6,6 +6,8 @@ namespace Carbon.Core.Unity
 {
     public sealed partial class ColourSelectorIMGUI
     {
+        private enum ColourSelectorMode { RGB, HSV }
+
         /// <summary>
         /// Channel sliders run 0..255 and are scaled by 1/255 to the engine's 0..1 colour range.
         /// </summary>

@@ -1,0 +1,22 @@
+using System;
+
+namespace Carbon.Core
+{
+    [Serializable]
+    public struct IntVector2
+    {
+        public int x;
+        public int y;
+
+        public IntVector2(int x, int y)
+        {
+            this.x = x;
+            this.y = y;
+        }
+
+        public override string ToString()
+        {
+            return "(" + x + ", " + y + ")";
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+
+namespace Carbon.Core.Unity
+{
+    /// <summary>
+    /// The bundle manifest: what each bundle holds and which bundles it depends on, read from
+    /// bundles_manifest.json in the manifest folder. The file is a JSON array with one object per
+    /// bundle:
+    /// [ { "BundlePath": "Bundles/props", "AssetPaths": [ "Assets/Props/Crate.prefab" ],
+    ///     "ScenePaths": [], "DirectDependencies": [ "Bundles/shared" ] } ]
+    /// </summary>
+    public sealed class AssetBundleDataStore
+    {
+        /// <summary>
+        /// One bundle of the manifest.
+        /// </summary>
+        public sealed class BundleNode
+        {
+            public string BundlePath { get; set; }
+            public string[] AssetPaths { get; set; }
+            public string[] ScenePaths { get; set; }
+            public string[] DirectDependencies { get; set; }
+        }
+
+        // --- Fields ---
+        private readonly Dictionary<string, BundleNode> mBundleNodes = new Dictionary<string, BundleNode>();
+
+        /// <summary>
+        /// The bundles by bundle path; a later entry with the same path replaces an earlier one.
+        /// </summary>
+        public IReadOnlyDictionary<string, BundleNode> BundleNodes => mBundleNodes;
+
+        /// <summary>
+        /// Reads the manifest file again and replaces the nodes with its bundles.
+        /// </summary>
+        public void Initialize()
+        {
+            var manifestPath = Path.Combine(AssetBundleManager.kAssetBundleManifestFolder, AssetBundleManager.kBundleManifestFileName);
+            var nodes = JsonSerializer.Deserialize<List<BundleNode>>(File.ReadAllText(manifestPath));
+
+            mBundleNodes.Clear();
+            foreach (var node in nodes)
+            {
+                mBundleNodes[node.BundlePath] = node;
+            }
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using UnityEngine;
+
+namespace Carbon.Core.Unity
+{
+    /// <summary>
+    /// A script on a pooled prefab. The pools call the stage hooks and set InstanceParent; the
+    /// spawn pool manager finds an instance's pool through AuthoredPrefab; the script keeps the
+    /// pool it came from and hears when it is instantiated, spawned and despawned.
+    /// </summary>
+    public interface IPoolAwareScript
+    {
+        /// <summary>
+        /// The pool's instance parent, copied in by the pool when the instance is spawned.
+        /// </summary>
+        Transform InstanceParent { get; set; }
+
+        /// <summary>
+        /// The prefab this instance was made from: the key of its pool in the spawn pool manager.
+        /// </summary>
+        Object AuthoredPrefab { get; }
+
+        /// <summary>
+        /// The pool this instance belongs to, or null when it was not made by a pool.
+        /// </summary>
+        PrefabPoolBase SpawnedFromPool { get; }
+
+        /// <summary>
+        /// Called by the pool each time the instance is spawned, before activation completes.
+        /// </summary>
+        void OnInstanceCreated();
+
+        /// <summary>
+        /// Called by the pool after the spawned instance is active.
+        /// </summary>
+        void OnPostActivationStage();
+
+        /// <summary>
+        /// Called by the pool before the despawned instance is deactivated.
+        /// </summary>
+        void OnDisableStage();
+
+        /// <summary>
+        /// The instance was made; fromPool is the pool that made it, or null.
+        /// </summary>
+        void OnInstantiated(PrefabPoolBase fromPool);
+
+        /// <summary>
+        /// The instance was spawned, with the spawn's data.
+        /// </summary>
+        void OnSpawned(object data);
+
+        /// <summary>
+        /// The instance was despawned, with the despawn's data.
+        /// </summary>
+        void OnDespawned(object data);
+    }
+
+    /// <summary>
+    /// A pool-aware script that is spawned with arguments of type T.
+    /// </summary>
+    public interface IPoolAwareScriptWithArgs<T> : IPoolAwareScript
+    {
+        /// <summary>
+        /// Called by the pool after the instance spawned with args is active.
+        /// </summary>
+        void OnPostActivationStage(T args);
+
+        /// <summary>
+        /// The instance was spawned with args and the spawn's data.
+        /// </summary>
+        void OnSpawned(T args, object data);
+    }
+}
