@@ -22,6 +22,12 @@ namespace Carbon.Core.Unity {
             private readonly HashSet<string> mAllPaths;
             private readonly HashSet<Type> mAllTypes;
 
+            public DuplicateAssetNameInfo(string name) {
+                this.mName = name;
+                this.mAllPaths = new HashSet<string>();
+                this.mAllTypes = new HashSet<Type>();
+            }
+
             public string Name => this.mName;
             /// <summary>
             /// Counts extra paths seen for a name and type already recorded; a value of 2 means
@@ -118,23 +124,33 @@ namespace Carbon.Core.Unity {
         /// <summary>
         /// The Folder path where asset bundles are located on disk
         /// </summary>
-        public static string kAssetBundlesFolder => sAssetBundleFolder;
+        public static string kAssetBundlesFolder =>
+            sAssetBundleFolder ??= Path.Combine(Application.dataPath, kAssetBundlesRuntimeRelativePath);
 
 
         /// <summary>
         /// The folder path where the json manifest data resides.
         /// </summary>
-        public static string kAssetBundleManifestFolder => sAssetBundleManifestFolder;
+        public static string kAssetBundleManifestFolder =>
+            sAssetBundleManifestFolder ??= Path.Combine(Application.dataPath, kBundleManifestRuntimeRelativePath);
 
         /// <summary>
         /// Returns whether asset bundle loading is currently in the process of starting one or
         /// more bundle loads.
         /// </summary>
-        public bool IsLoadingAssets { get; }
+        public bool IsLoadingAssets => this.mQueuedLoadContainers.Count > 0 || this.mActiveLoadContainers.Count > 0;
 
     #endregion
 
     #region Initialization
+
+        public AssetBundleManager() {
+            this.mAllAssetBundles = new Dictionary<string, AssetBundleTicket>(kNumEntriesToPreallocate);
+            this.mMissingAssetProxies = new Dictionary<Type, UnityEngine.Object>();
+            this.mQueuedLoadContainers = new List<AssetBundleLoaderContainer>();
+            this.mActiveLoadContainers = new List<AssetBundleLoaderContainer>(kMaxConcurrentLoads);
+            this.mIgnoredLoadedAssetTypes = new HashSet<Type>();
+        }
 
         /// <summary>
         /// Initializes the asset bundle manager to be prepared for loading bundles and assets.
@@ -266,10 +282,10 @@ namespace Carbon.Core.Unity {
                                                        bundle.State == BundleLoadState.Loading) {
                                                        if (preserveLoadedAssetsFor != null) {
                                                            // Matching is done on the full path of the bundle's
-                                                           // name, compared case-insensitively against each
+                                                           // file, compared case-insensitively against each
                                                            // entry.
                                                            string forBundlePath = Path.GetFullPath(
-                                                               bundle.LoadedBundle.name);
+                                                               AssetBundleLoaderContainer.BundleFilePath(bundle.BundlePath));
                                                            string toRemove = null;
                                                            foreach (string preserverPath in
                                                                preserveLoadedAssetsFor) {
@@ -284,18 +300,11 @@ namespace Carbon.Core.Unity {
                                                            bool preserveAssets = preserveLoadedAssetsFor != null &&
                                                                                  toRemove != null;
 
-                                                           // The unload goes through the registry using the
-                                                           // path with its extension removed, so that form must
-                                                           // be the key the bundle was registered under.
-                                                           this.UnloadBundle(
-                                                               forBundlePath.RemovedExtension(),
-                                                               !preserveAssets);
+                                                           this.UnloadBundle(bundle.BundlePath, !preserveAssets);
                                                        } else {
                                                            // Without a preserve list every loaded or loading
                                                            // bundle is unloaded and destroys its loaded assets.
-                                                           this.UnloadBundle(
-                                                               bundle.BundlePath.RemovedExtension(),
-                                                               true);
+                                                           this.UnloadBundle(bundle.BundlePath, true);
                                                        }
                                                    }
                                                }
@@ -374,7 +383,7 @@ namespace Carbon.Core.Unity {
             // An unknown bundle path returns false without logging.
             if (!this.mAllAssetBundles.TryGetValue(forBundle, out var bundleTicket)) { return false; }
 
-            if (!File.Exists(bundleTicket.BundlePath)) {
+            if (!File.Exists(AssetBundleLoaderContainer.BundleFilePath(bundleTicket.BundlePath))) {
                 Debug.LogError($"Trying to load asset bundle without root asset: {bundleTicket.BundlePath}");
                 return false;
             }
@@ -655,7 +664,7 @@ namespace Carbon.Core.Unity {
                 string assetName = Path.GetFileNameWithoutExtension(assetPath);
 
                 if (!registeredAssets.TryGetValue(assetName, out var nameInfo)) {
-                    nameInfo = new DuplicateAssetNameInfo();
+                    nameInfo = new DuplicateAssetNameInfo(assetName);
                     // The first path seen for a name is recorded without incrementing the counter,
                     // so Counter counts only the extra paths.
                     nameInfo.AllPaths.Add(assetPath);

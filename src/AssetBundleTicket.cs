@@ -63,6 +63,17 @@ namespace Carbon.Core.Unity
             private set => this.mBundleLifetime = value;
         }
 
+        public AssetBundleTicket(AssetBundleManager bundleManager, string bundlePath, string[] directBundleDependencies,
+                                 string[] bundleAssets, string[] bundleScenes)
+        {
+            this.mBundleManager = bundleManager;
+            this.mBundlePath = bundlePath;
+            this.mDirectBundleDependencies = directBundleDependencies;
+            this.mBundleAssets = bundleAssets;
+            this.mBundleScenes = bundleScenes;
+            this.mLoadedAssets = new Dictionary<string, StreamableAssetContainer>();
+        }
+
         /// <summary>
         /// Requests that this bundle be loaded (if not already).
         /// </summary>
@@ -78,8 +89,8 @@ namespace Carbon.Core.Unity
             this.mBundleLifetime = bundleLifetime;
             this.mLoadedBundle = null;
             Debug.Log($"Requesting load for {mBundlePath}");
-            // This already queues a load, but only from Idle. The loader container created next is
-            // a separate load request.
+            // Marks the ticket Loading with a fresh promise; the loader container created next
+            // loads the bundle at once or queues the load with the manager.
             this.OnBundleStartLoad();
 
             // load the bundle
@@ -106,7 +117,7 @@ namespace Carbon.Core.Unity
                 }
                 case BundleLoadState.Loading: // cancel the pending load
                 {
-                    // Cancels the queued entry and the promise, but the state stays Loading.
+                    // Cancels the queued entry and the promise, and puts the ticket back to Idle.
                     this.OnBundleCancelLoad();
                     break;
                 }
@@ -255,12 +266,15 @@ namespace Carbon.Core.Unity
 
         private void UnloadAndDestroy(bool destroyLoadedAssets)
         {
-            // Unloads the bundle before destroying the cached containers' registered objects, then
-            // clears the cache so later loads recreate the containers.
+            // Unloads the bundle before destroying the cached containers' registered objects (only
+            // when destroyLoadedAssets), then clears the cache so later loads recreate the containers.
             this.mLoadedBundle.Unload(destroyLoadedAssets);
-            foreach (var container in this.mLoadedAssets.Values)
+            if (destroyLoadedAssets)
             {
-                container.Unload();
+                foreach (var container in this.mLoadedAssets.Values)
+                {
+                    container.Unload();
+                }
             }
             this.mLoadedAssets.Clear();
             this.State = BundleLoadState.Unloaded;
@@ -271,25 +285,18 @@ namespace Carbon.Core.Unity
         private void OnBundleStartLoad()
         {
             Debug.Log($"AssetBundle [{this.mBundlePath}] load requested at {System.DateTime.UtcNow.ToString()}");
-            if (this.State == BundleLoadState.Idle)
-            {
-                this.mBundleManager.EnqueueBundleLoad(
-                    new AssetBundleLoaderContainer(this.mBundleManager, this.mBundlePath, this));
-            }
-
-            // Set after the enqueue check, so only the first request from Idle is queued; a reload
-            // from Unloaded is not queued here.
             this.State = BundleLoadState.Loading;
             this.mLoadPromise = new Promise<UnityEngine.AssetBundle>();
         }
 
-        private void OnBundleCancelLoad()
+        internal void OnBundleCancelLoad()
         {
             this.mBundleManager.CancelQueuedLoad(this.mBundlePath);
             this.LoadPromise.Cancel();
+            this.State = BundleLoadState.Idle;
         }
 
-        private void OnBundleLoaded(UnityEngine.AssetBundle loadedBundle)
+        internal void OnBundleLoaded(UnityEngine.AssetBundle loadedBundle)
         {
             this.LoadedBundle = loadedBundle;
             this.State = BundleLoadState.Loaded;

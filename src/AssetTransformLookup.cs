@@ -14,7 +14,7 @@ namespace Carbon.Core.Unity {
 
         private const int kNumExpectedAssets = 1000;
 
-        private readonly Dictionary<string, BoneInfo[]> mAssetToExposedBoneLookup;
+        private readonly Dictionary<string, BoneInfo[]> mAssetToExposedBoneLookup = new Dictionary<string, BoneInfo[]>(kNumExpectedAssets);
 
     #endregion
 

@@ -38,6 +38,14 @@ namespace Carbon.Core.Unity
 
         public int FailedLoads { get; private set; }
 
+        public AsyncAssetBundleGroupLoader(AssetBundleManager assetBundleManager, string[] preloadBundles,
+                                           BundleLifetime bundleLifetime)
+        {
+            this.mAssetBundleManager = assetBundleManager;
+            this.mPreloadBundles = preloadBundles;
+            this.mBundleLifetime = bundleLifetime;
+        }
+
         public void StartLoad(AsyncBundleLoadsCompleteHandler loadsCompleteCallback)
         {
             this.mBundleLoadsCompleteHandler = loadsCompleteCallback;

@@ -19,6 +19,14 @@ namespace Carbon.Core.Unity
         private Shader mShader;
         private Material mMaterial;
 
+        /// <summary>
+        /// The blur material is made from the given blur shader.
+        /// </summary>
+        public Blur(Shader shader)
+        {
+            mShader = shader;
+            mMaterial = new Material(mShader);
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void PostProcess(RenderTexture source, RenderTexture destination)

@@ -273,7 +273,7 @@ namespace Carbon.Core.Unity
                                 // If the largest frame time is within 5% of the render delta it is
                                 // used, e.g. delta 0.016 allows a gap under 0.0008; otherwise the
                                 // maximum itself is used.
-                                if ( Math.Abs(deferredGpuProfiler.MaxFramerateDuringFrame - CarbonTime.RenderDeltaTime) < ( CarbonTime.RenderDeltaTime * 0.05f) )
+                                if ( System.Math.Abs(deferredGpuProfiler.MaxFramerateDuringFrame - CarbonTime.RenderDeltaTime) < ( CarbonTime.RenderDeltaTime * 0.05f) )
                                 {
                                     //To adjust for possibility of hitching, we'll use the delta time that the renderer caught. it's less reliable.
                                     deferredGpuProfiler.ProcessCurrentFrame(

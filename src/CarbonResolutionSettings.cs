@@ -2,6 +2,7 @@ using Carbon.Core.Collections;
 using Carbon.Core.Rendering;
 using Carbon.Core.Services;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -84,9 +85,22 @@ namespace Carbon.Core.Unity
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public CarbonResolutionSettings()
+        {
+            // The settings start at the display's current mode; they are kept in memory.
+            mConfigCategory = "Display";
+            mResolutionSetting = new ConfigStringVar(mConfigCategory, "Resolution", GetResolutionString(Screen.currentResolution));
+            mFullscreenSetting = new ConfigBoolVar(mConfigCategory, "Fullscreen", Screen.fullScreen);
+            mRefreshRateSetting = new ConfigIntVar(mConfigCategory, "RefreshRate", Screen.currentResolution.refreshRate);
+            mSelectableResolutions = new Collection<string>();
+            mSelectableRefreshRates = new Collection<string>();
+            mResolutionsByName = new Dictionary<string, IntVector2>();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool ValidateResolution(int width, int height)
         {
-            return mResolutionsByName.ContainsKey(mResolutionSetting.val);
+            return mResolutionsByName.ContainsValue(new IntVector2(width, height));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -107,8 +121,9 @@ namespace Carbon.Core.Unity
 
                     target = Resolution;
                     Screen.SetResolution(Resolution.x, Resolution.y, Fullscreen);
-                    // The width is recorded right after the request so that Update does not take
-                    // this change for an outside resize.
+                    // The width is recorded right after the request; the new size lands at the end
+                    // of the frame, and the pending flag of WaitForResolutionChange keeps Update
+                    // from taking it for an outside resize.
                     previous = Screen.width;
                     OnChangeRequested();
                 }
@@ -177,7 +192,64 @@ namespace Carbon.Core.Unity
 
         //Callbacks.
 
+        /// <summary>
+        /// After a requested change: waits for the resize to settle, then records the width so
+        /// that Update does not take the change for an outside resize.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private IEnumerator WaitForResolutionChange()
+        {
+            modeSwitchPending = true;
+            for (mFrameWait = 0; mFrameWait < kResizeFrameWait; ++mFrameWait)
+            {
+                yield return null;
+            }
 
+            previous = Screen.width;
+            modeSwitchPending = false;
+        }
+
+        /// <summary>
+        /// After an outside resize (Update sets the pending flag): waits for it to settle, then
+        /// takes the screen size as the resolution and raises OnResolutionChanged.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private IEnumerator WaitForOrientationChange()
+        {
+            for (mFrameWait = 0; mFrameWait < kResizeFrameWait; ++mFrameWait)
+            {
+                yield return null;
+            }
+
+            previous = Screen.width;
+            Resolution = new IntVector2(Screen.width, Screen.height);
+            modeSwitchPending = false;
+
+            if (OnResolutionChanged != null)
+            {
+                OnResolutionChanged(Resolution);
+            }
+        }
+
+        /// <summary>
+        /// After SetUp: waits a few frames, then applies the configured resolution and fullscreen
+        /// as a requested change does.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private IEnumerator WaitForResolutionSet()
+        {
+            modeSwitchPending = true;
+            for (mFrameWait = 0; mFrameWait < kResizeFrameWait; ++mFrameWait)
+            {
+                yield return null;
+            }
+
+            modeSwitchPending = false;
+            target = Resolution;
+            Screen.SetResolution(Resolution.x, Resolution.y, Fullscreen);
+            previous = Screen.width;
+            OnChangeRequested();
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IUpdate.Update()

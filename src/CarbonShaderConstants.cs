@@ -495,6 +495,29 @@ namespace Carbon.Core.Unity
             private readonly string kL2_G_Name;
             private readonly string kL2_B_Name;
             private readonly string kQuadratic_Name;
+
+            /// <summary>
+            /// Builds the group's names after Unity's SH probe properties (unity_SHAr ... unity_SHC)
+            /// with the group name in them, e.g. "_Global_SHAr", and hashes each to its ID.
+            /// </summary>
+            public NamedLightProbeGroup(string groupName)
+            {
+                kL0L1_R_Name = "_" + groupName + "_SHAr";
+                kL0L1_G_Name = "_" + groupName + "_SHAg";
+                kL0L1_B_Name = "_" + groupName + "_SHAb";
+                kL2_R_Name = "_" + groupName + "_SHBr";
+                kL2_G_Name = "_" + groupName + "_SHBg";
+                kL2_B_Name = "_" + groupName + "_SHBb";
+                kQuadratic_Name = "_" + groupName + "_SHC";
+
+                kL0L1_R_Property = Shader.PropertyToID(kL0L1_R_Name);
+                kL0L1_G_Property = Shader.PropertyToID(kL0L1_G_Name);
+                kL0L1_B_Property = Shader.PropertyToID(kL0L1_B_Name);
+                kL2_R_Property = Shader.PropertyToID(kL2_R_Name);
+                kL2_G_Property = Shader.PropertyToID(kL2_G_Name);
+                kL2_B_Property = Shader.PropertyToID(kL2_B_Name);
+                kQuadratic_Property = Shader.PropertyToID(kQuadratic_Name);
+            }
         }
     }
 }

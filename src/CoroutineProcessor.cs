@@ -1,3 +1,5 @@
+using System.Collections;
+using System.Collections.Generic;
 using Carbon.Core.Collections;
 using Carbon.Core.Threading;
 using System.Runtime.CompilerServices;
@@ -12,8 +14,23 @@ namespace Carbon.Core.Unity
         private readonly CoroutineStore mStore;
         private readonly ProducerConsumerQueue<string> mAddedQueue;
         private readonly ProducerConsumerQueue<string> mRemovedQueue;
+        // The coroutine started for each name, so that a removed name can be stopped.
+        private readonly Dictionary<string, IEnumerator> mStarted;
 
         private bool mRunning;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public CoroutineProcessor(ICoroutineRunner coroutineRunner, CoroutineStore store)
+        {
+            mCoroutineRunner = coroutineRunner;
+            mStore = store;
+            mAddedQueue = new ProducerConsumerQueue<string>();
+            mRemovedQueue = new ProducerConsumerQueue<string>();
+            mStarted = new Dictionary<string, IEnumerator>();
+
+            mStore.OnCoroutineAdded += HandleCoroutineAdded;
+            mStore.OnCoroutineRemoved += HandleCoroutineRemoved;
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Start()
@@ -60,7 +77,9 @@ namespace Carbon.Core.Unity
                 if ( doStart == false ) continue;
                 // Starts are deferred to Update, so a queued name starts on the thread that calls
                 // Update.
-                this.mStore.StartCoroutine(name, null, null);
+                var coroutine = this.mStore.Start(name);
+                this.mStarted[name] = coroutine;
+                this.mCoroutineRunner.Run(coroutine);
             }
         }
 
@@ -73,7 +92,9 @@ namespace Carbon.Core.Unity
                 // With doStop false, the queue is still emptied so that old requests do not build
                 // up.
                 if ( doStop == false ) continue;
-                this.mStore.StopCoroutine(name);
+                this.mStore.Stop(name);
+                IEnumerator coroutine;
+                if ( this.mStarted.Remove(name, out coroutine) ) this.mCoroutineRunner.Stop(coroutine);
             }
         }
     }

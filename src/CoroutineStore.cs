@@ -28,9 +28,20 @@ namespace Carbon.Core.Unity
             public long LastEntryTimestamp;
 
             public bool Running;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public CoroutineContext(string name, System.Action entryPoint, Action<Exception> exceptionHandler, int periodMS, ProfilerHooks profilingHooks)
+            {
+                Name = name;
+                EntryPoint = entryPoint;
+                ExceptionHandler = exceptionHandler;
+                ProfilingHooks = profilingHooks;
+                PeriodMS = periodMS;
+                WaitForSecondsRealtime = new UnityEngine.WaitForSecondsRealtime(periodMS / 1000f);
+            }
         }
 
-        private Dictionary<string, CoroutineContext> mContexts;
+        private Dictionary<string, CoroutineContext> mContexts = new Dictionary<string, CoroutineContext>();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void ICoTaskRegistry.RegisterCoTask(string name, System.Action entryPoint, System.Action<System.Exception> exceptionHandler, int periodMS, ProfilerHooks profilerHooks)

@@ -30,8 +30,8 @@ namespace Carbon.Core.Unity
             }
         }
 
-        private Collection<DebugServiceWindow> mRegisteredDebugServices;
-        private Collection<IDebuggerService> mOpenDebugServices;
+        private Collection<DebugServiceWindow> mRegisteredDebugServices = new Collection<DebugServiceWindow>(kExpectedNumberOfDebugServices);
+        private Collection<IDebuggerService> mOpenDebugServices = new Collection<IDebuggerService>(kExpectedNumberOfDebugServices);
 
         private bool mMenuOpen;
         private bool mButtonEnabled;
@@ -70,14 +70,14 @@ namespace Carbon.Core.Unity
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void DeregisterDebugService(IDebuggerService service)
         {
-            // Removing from the collection while iterating over it can invalidate the enumerator
-            // once a match is found.
+            // Stops at the first match, since removing from the collection ends its enumeration.
             foreach (var debugService in mRegisteredDebugServices)
             {
                 if ( debugService.Service == service )
                 {
                     mRegisteredDebugServices.Remove(debugService);
                     this.Unbind(service, this);
+                    break;
                 }
             }
         }
@@ -179,15 +179,16 @@ namespace Carbon.Core.Unity
                         // the same type share one window ID.
                         GUI.Window(debugService.Service.GetType().Name.GetHashCode(), new Rect(100f, 10f, UnityEngine.Screen.width - 200f, UnityEngine.Screen.height - 20f), (int id) =>
                         {
-                            // clicking anywhere on the debug window will move it
-                            GUI.DragWindow(new Rect(0, 0, 100000, 2000));
-
                             if ( GUILayout.Button("Close", GUILayout.Width(100)) )
                             {
                                 debugService.Enabled = false;
                             }
 
                             debugService.Service.DrawGUI();
+
+                            // clicking anywhere on the debug window that no control took will move
+                            // it; called last, as DragWindow takes the clicks in its rect
+                            GUI.DragWindow(new Rect(0, 0, 100000, 2000));
 
                         }, windowName);
                     }

@@ -16,6 +16,7 @@ namespace Carbon.Core.Unity
 		public Vector2 Tiling;
 		public Texture2D Bumpmap;
 		public Texture2D SurfaceMap;
+		public float EmissionStrength;
 		public float SpecularPassThru;
 		public bool DrawOverSetDressing;
         public bool UseNormalsOnly;
@@ -37,6 +38,25 @@ namespace Carbon.Core.Unity
 		}
 
 		/// <summary>
+		/// The decal control object's field order; the sort order is left at 0.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public DecalConfigurationParameters(Texture2D diffuseMap, Texture2D bumpmap, Texture2D surfaceMap, Color tint,
+			Vector2 tiling, float emissionStrength, float specPassThru, bool drawOverSetDressing, bool useNormalsOnly)
+		{
+			DiffuseMap = diffuseMap;
+			SortOrder = 0;
+			Tint = tint;
+			Tiling = tiling;
+			Bumpmap = bumpmap;
+			SurfaceMap = surfaceMap;
+			EmissionStrength = emissionStrength;
+			SpecularPassThru = specPassThru;
+			DrawOverSetDressing = drawOverSetDressing;
+			UseNormalsOnly = useNormalsOnly;
+		}
+
+		/// <summary>
 		/// A decal without a diffuse map is treated as unusable.
 		/// </summary>
 		public bool IsValid { [MethodImpl(MethodImplOptions.NoInlining)] get { return DiffuseMap != null; } }
@@ -49,7 +69,7 @@ namespace Carbon.Core.Unity
 		{
 			return DiffuseMap == other.DiffuseMap && SortOrder == other.SortOrder && Tint.Equals(other.Tint) &&
 				Tiling.Equals(other.Tiling) && Bumpmap == other.Bumpmap && SurfaceMap == other.SurfaceMap &&
-				SpecularPassThru.Equals(other.SpecularPassThru) && DrawOverSetDressing == other.DrawOverSetDressing &&
+				EmissionStrength.Equals(other.EmissionStrength) && SpecularPassThru.Equals(other.SpecularPassThru) && DrawOverSetDressing == other.DrawOverSetDressing &&
 				UseNormalsOnly == other.UseNormalsOnly;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -71,6 +91,7 @@ namespace Carbon.Core.Unity
 				if (Bumpmap != null) hash = (hash * 23) + Bumpmap.GetHashCode();
 				if (SurfaceMap != null) hash = (hash * 23) + SurfaceMap.GetHashCode();
 
+				hash = (hash * 23) + EmissionStrength.GetHashCode();
 				// The DrawOverSetDressing and UseNormalsOnly fields are not hashed. Equal values
 				// still give equal hashes, because equality uses a superset of these fields.
 				hash = (hash * 23) + SpecularPassThru.GetHashCode();

@@ -80,8 +80,9 @@ namespace Carbon.Core.Unity
         private Matrix4x4 mLocalToWorldMatrix;
         private bool mIsVisible;
         private SplineShaderData mSplineShaderData;
+        private bool mIsDirty;
         /// <summary>
-        /// Every setter below calls MarkDirty so the renderer picks up the change.
+        /// Every setter below calls MarkDirty, which flags the decal as changed for the renderer.
         /// </summary>
         public Mesh OverrideMesh
         {
@@ -469,14 +470,20 @@ namespace Carbon.Core.Unity
             // The box centre is half of each axis scale and the size is 1.05 times each scale.
             // Example: scales 2, 4, 6 give centre (1, 2, 3) and size (2.1, 4.2, 6.3). The
             // translation is ignored.
-            return new Bounds(LocalToWorldMatrix.GetRow(0).MagnitudeVector3() * 0.5f * Vector3.right +
-                              LocalToWorldMatrix.GetRow(1).MagnitudeVector3() * 0.5f * Vector3.up +
-                              LocalToWorldMatrix.GetRow(2).MagnitudeVector3() * 0.5f * Vector3.forward,
-                              LocalToWorldMatrix.GetRow(0).MagnitudeVector3() * 1.05f * Vector3.right +
-                              LocalToWorldMatrix.GetRow(1).MagnitudeVector3() * 1.05f * Vector3.up +
-                              LocalToWorldMatrix.GetRow(2).MagnitudeVector3() * 1.05f * Vector3.forward);
+            return new Bounds(LocalToWorldMatrix.GetColumn(0).MagnitudeVector3() * 0.5f * Vector3.right +
+                              LocalToWorldMatrix.GetColumn(1).MagnitudeVector3() * 0.5f * Vector3.up +
+                              LocalToWorldMatrix.GetColumn(2).MagnitudeVector3() * 0.5f * Vector3.forward,
+                              LocalToWorldMatrix.GetColumn(0).MagnitudeVector3() * 1.05f * Vector3.right +
+                              LocalToWorldMatrix.GetColumn(1).MagnitudeVector3() * 1.05f * Vector3.up +
+                              LocalToWorldMatrix.GetColumn(2).MagnitudeVector3() * 1.05f * Vector3.forward);
         }
         #endregion
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void MarkDirty()
+        {
+            mIsDirty = true;
+        }
 
         #region Pooling
         /// <summary>

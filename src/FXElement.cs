@@ -394,7 +394,7 @@ namespace Carbon.Core.Unity
 
                             // A zero original shape scale means no shape scale was recorded, so
                             // the shape module is left as authored.
-                            if (psp.OriginalShapeScale != Vector3.zero)
+                            if (psp.OriginalShapeScale != UnityEngine.Vector3.zero)
                             {
                                 var ms = e.shape;
                                 ms.scale = psp.OriginalShapeScale * scaleSpecialization;
@@ -485,11 +485,11 @@ namespace Carbon.Core.Unity
         [SerializeField]
         private UnityEvent m_InitializationEvent;
 
-        public readonly List<LODChangedDelegate> LODChanged;
+        public readonly List<LODChangedDelegate> LODChanged = new List<LODChangedDelegate>(kCallbackEstimate);
 
-        public readonly List<FXEventPostDelegate> EventPosted;
+        public readonly List<FXEventPostDelegate> EventPosted = new List<FXEventPostDelegate>(kCallbackEstimate);
 
-        public readonly List<Action<FXElement>> Despawned;
+        public readonly List<Action<FXElement>> Despawned = new List<Action<FXElement>>(kCallbackEstimate);
 
         private EffectCache mCache;
 
@@ -510,14 +510,15 @@ namespace Carbon.Core.Unity
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                // Listeners fire only on an actual change and receive the old LOD before the field
-                // is updated.
+                // Listeners fire only on an actual change and receive the old LOD; the field is
+                // updated first, so a listener may set the LOD again without recursing.
                 if (mElementLOD == value) return;
 
-                if (LODChanged != null)
-                    LODChanged.Fire(this, mElementLOD, value);
-
+                var fromLOD = mElementLOD;
                 mElementLOD = value;
+
+                if (LODChanged != null)
+                    LODChanged.Fire(this, fromLOD, value);
             }
         }
 
@@ -586,16 +587,18 @@ namespace Carbon.Core.Unity
         {
             if (mSpawnedFrom != null)
             {
-                // Either a destroyed element or a pool that refuses the object falls back to
-                // Destroy; in that case the Despawned event is posted by hand, since the pool's
+                // Either a destroyed element or a pool that does not hold the element falls back
+                // to Destroy; in that case the Despawned event is posted by hand, since the pool's
                 // despawn callback will not run.
-                if (this == null || !mSpawnedFrom.Despawn(gameObject))
+                if (this == null || !mSpawnedFrom.Contains(this))
                 {
                     if (EventPosted != null)
                         PostDespawnedEvent();
 
                     Destroy(gameObject);
                 }
+                else
+                    mSpawnedFrom.Despawn(this);
             }
             else
             {
@@ -613,7 +616,7 @@ namespace Carbon.Core.Unity
             // The delayed form posts no event itself; the pool or Unity's Destroy handles the
             // timing.
             if (mSpawnedFrom != null)
-                mSpawnedFrom.Despawn(gameObject, delay);
+                mSpawnedFrom.DespawnWithDelay(delay, this);
             else
                 Destroy(gameObject, delay);
         }
@@ -649,11 +652,39 @@ namespace Carbon.Core.Unity
                     mDetachMessageReceived = !enabled;
                 }
             }
+
+            // The authored emitter values are recorded once, so each spawn's tint and scale start
+            // from them.
+            for (var i = 0; Specializations != null && i < Specializations.Length; ++i)
+            {
+                var main = Specializations[i].Emitter.main;
+                Specializations[i].OriginalParticleScale = main.startSize;
+                Specializations[i].OriginalColor = main.startColor;
+                Specializations[i].OriginalShapeScale = Specializations[i].Emitter.shape.scale;
+            }
+
+            mCache = new EffectCache(mTransform, Specializations);
         }
 
         private LOD mElementLOD;
 
         private bool mDetachMessageReceived;
+
+        /// <summary>
+        /// Started by DetachElement: waits a frame, then a frame at a time until no pool-aware
+        /// object other than this element is left under it (sub-effects despawned or destroyed),
+        /// and despawns the element.
+        /// </summary>
+        private System.Collections.IEnumerator WaitUntilAllPooledObjectsAreReleased()
+        {
+            do
+            {
+                yield return null;
+            }
+            while (gameObject.GetComponentsInChildren<IPoolAwareScript>().Length > 1);
+
+            Despawn();
+        }
 
         /// <summary>
         /// Back pointer so we know who our daddy is. Used for returning to the prefabpool.
@@ -774,17 +805,16 @@ namespace Carbon.Core.Unity
                         catch (Exception)
                         {
                             // ignored
-                            return;
                         }
                     }
                 }
             }
 
-            // Despawned listeners run before the lists are cleared; every subscription lasts one
-            // spawn, so add-ons must subscribe again each time.
+            // Despawned listeners run before the lists are cleared; Despawned and LODChanged
+            // subscriptions last one spawn, while EventPosted keeps the add-ons, which subscribe
+            // once in their Awake.
             Despawned.Fire(this);
             Despawned.Clear();
-            EventPosted.Clear();
             LODChanged.Clear();
 
             // Clearing the detach flag lets DetachElement run again on the next use.
@@ -795,7 +825,13 @@ namespace Carbon.Core.Unity
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DoSpawn(FXSpawnOptions spawnOptions, object data)
         {
+            // A fresh clone is still inactive (a pool activates it on its next update), so it is
+            // switched on here: Awake builds the cache and the add-ons subscribe before Spawned.
+            gameObject.SetActive(true);
             IsSpawned = true;
+            // Kept for the despawn, which releases the options' context hook.
+            mSpawnOptions = spawnOptions;
+            mCache.ResetCache(spawnOptions.Tint, spawnOptions.Scale);
 
             if (EventPosted != null)
                 PostEvent(spawnOptions, FXEvents.Spawned);
@@ -809,17 +845,39 @@ namespace Carbon.Core.Unity
 
         private PrefabPoolBase mSpawnedFrom;
 
+        private FXSpawnOptions mSpawnOptions;
+
+        /// <summary>
+        /// The pool's instance parent, set by the pool on each spawn.
+        /// </summary>
         Transform IPoolAwareScript.InstanceParent { get; set; }
 
-        UnityEngine.Object IPoolAwareScript.AuthoredPrefab { get { return mSpawnedFrom != null ? mSpawnedFrom.PrefabObject : null; } }
+        UnityEngine.Object IPoolAwareScript.AuthoredPrefab { get { return mSpawnedFrom != null ? mSpawnedFrom.PrefabObject : this; } }
 
-        void IPoolAwareScript.OnInstanceCreated() { }
+        // The pool reports its instances through OnInstantiated; nothing more to do per spawn.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IPoolAwareScript.OnInstanceCreated()
+        {
+        }
 
-        void IPoolAwareScript.OnPostActivationStage() { ((IPoolAwareScript) this).OnSpawned(null); }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IPoolAwareScript.OnPostActivationStage()
+        {
+            ((IPoolAwareScript) this).OnSpawned(null);
+        }
 
-        void IPoolAwareScriptWithArgs<FXSpawnOptions>.OnPostActivationStage(FXSpawnOptions args) { ((IPoolAwareScriptWithArgs<FXSpawnOptions>) this).OnSpawned(args, null); }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IPoolAwareScriptWithArgs<FXSpawnOptions>.OnPostActivationStage(FXSpawnOptions args)
+        {
+            ((IPoolAwareScriptWithArgs<FXSpawnOptions>) this).OnSpawned(args, null);
+        }
 
-        void IPoolAwareScript.OnDisableStage() { ((IPoolAwareScript) this).OnDespawned(FXSpawnOptions.kDefault); }
+        // The despawn hands on the options of the spawn, so their context hook is released.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IPoolAwareScript.OnDisableStage()
+        {
+            ((IPoolAwareScript) this).OnDespawned(mSpawnOptions);
+        }
 
         #endregion
 

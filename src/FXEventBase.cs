@@ -12,10 +12,16 @@ namespace Carbon.Core.Unity
         /// </summary>
         public FXElement.FXEvents EventTrigger;
         /// <summary>
-        /// The handler delegate is never assigned in this class, so a null entry is added to the
-        /// root's list unless a derived class sets the field.
+        /// HandleFXEvent, cached once by the constructor so the same delegate is added to the
+        /// root's list.
         /// </summary>
         private readonly FXElement.FXEventPostDelegate mHandleFXEvent;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected FXEventBase()
+        {
+            mHandleFXEvent = HandleFXEvent;
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void Awake()

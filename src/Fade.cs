@@ -17,8 +17,12 @@ public class Fade : MonoBehaviour
         group = this.GetComponent<CanvasGroup>();
     }
 
+    /// <summary>
+    /// Fades up to full alpha, also after SetAlpha(0) has set the target to zero.
+    /// </summary>
     public void In()
     {
+        TargetAlpha = 1f;
         enabled = true;
     }
 

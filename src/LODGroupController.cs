@@ -45,7 +45,7 @@ namespace Carbon.Core.Unity
                     if (!IsValid())
                     { return Vector3.zero; }
 
-                    return this.mOwner.mLODPool[this.mTokenID].WorldAABB.center;
+                    return this.mOwner.mLODPool[this.Index].WorldAABB.center;
                 }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]
@@ -53,9 +53,9 @@ namespace Carbon.Core.Unity
                 {
                     if (!IsValid()) return;
 
-                    var newBounds = this.mOwner.mLODPool[this.mTokenID].WorldAABB;
+                    var newBounds = this.mOwner.mLODPool[this.Index].WorldAABB;
                     newBounds.center = value;
-                    this.mOwner.mLODPool[this.mTokenID].WorldAABB = newBounds;
+                    this.mOwner.mLODPool[this.Index].WorldAABB = newBounds;
                 }
             }
 
@@ -71,8 +71,8 @@ namespace Carbon.Core.Unity
                 {
                     if (!IsValid()) return;
 
-                    value.center = this.mOwner.mLODPool[this.mTokenID].WorldAABB.center;
-                    this.mOwner.mLODPool[this.mTokenID].WorldAABB = value;
+                    value.center = this.mOwner.mLODPool[this.Index].WorldAABB.center;
+                    this.mOwner.mLODPool[this.Index].WorldAABB = value;
                 }
             }
 
@@ -83,7 +83,7 @@ namespace Carbon.Core.Unity
                 {
                     if (!IsValid()) return default(LODSettings);
 
-                    var data = this.mOwner.mLODPool[this.mTokenID];
+                    var data = this.mOwner.mLODPool[this.Index];
                     return new LODSettings
                     {
                         HighLODThreshold = data.LODThresholds.x,
@@ -99,11 +99,11 @@ namespace Carbon.Core.Unity
                 {
                     if (!IsValid()) return;
 
-                    this.mOwner.mLODPool[this.mTokenID].LODThresholds = new Vector3(value.HighLODThreshold, value.MedLODThreshold,
+                    this.mOwner.mLODPool[this.Index].LODThresholds = new Vector3(value.HighLODThreshold, value.MedLODThreshold,
                         value.LowLODThreshold);
-                    this.mOwner.mLODPool[this.mTokenID].PopulationHighLODThreshold = value.PopulationHighLODThreshold;
-                    this.mOwner.mLODPool[this.mTokenID].PopulationMedLODThreshold = value.PopulationMedLODThreshold;
-                    this.mOwner.mLODPool[this.mTokenID].PopulationLowLODThreshold = value.PopulationLowLODThreshold;
+                    this.mOwner.mLODPool[this.Index].PopulationHighLODThreshold = value.PopulationHighLODThreshold;
+                    this.mOwner.mLODPool[this.Index].PopulationMedLODThreshold = value.PopulationMedLODThreshold;
+                    this.mOwner.mLODPool[this.Index].PopulationLowLODThreshold = value.PopulationLowLODThreshold;
                 }
             }
 
@@ -115,7 +115,7 @@ namespace Carbon.Core.Unity
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 get
                 {
-                    return IsValid() ? this.mOwner.mLODPool[this.mTokenID].ViewSpaceHeight : 0.0f;
+                    return IsValid() ? this.mOwner.mLODPool[this.Index].ViewSpaceHeight : 0.0f;
                 }
             }
 
@@ -127,7 +127,7 @@ namespace Carbon.Core.Unity
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 get
                 {
-                    return IsValid() ? this.mOwner.mLODPool[this.mTokenID].PixelHeight : 0;
+                    return IsValid() ? this.mOwner.mLODPool[this.Index].PixelHeight : 0;
                 }
             }
 
@@ -136,7 +136,7 @@ namespace Carbon.Core.Unity
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 get
                 {
-                    return IsValid() ? this.mOwner.mLODPool[this.mTokenID].CurrentLOD : LOD.Off;
+                    return IsValid() ? this.mOwner.mLODPool[this.Index].CurrentLOD : LOD.Off;
                 }
             }
 
@@ -145,17 +145,30 @@ namespace Carbon.Core.Unity
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 get
                 {
-                    return IsValid() && this.mOwner.mLODPool[this.mTokenID].InCameraFrustum;
+                    return IsValid() && this.mOwner.mLODPool[this.Index].InCameraFrustum;
+                }
+            }
+
+            /// <summary>
+            /// The pool index that mTokenLookup maps this token's ID to; -1 when the ID is not there.
+            /// </summary>
+            private int Index
+            {
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                get
+                {
+                    int index;
+                    return mOwner != null && mOwner.mTokenLookup.TryGetValue(this, out index) ? index : -1;
                 }
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public bool IsValid()
             {
-                // The uint cast folds the negative check into the upper bound: any negative ID,
-                // including the counter's values from int.MinValue up, becomes a huge unsigned
-                // number and fails. So only IDs in [0, allocated count) count as valid here.
-                return mOwner != null && mOwner.IsInitialized && (uint) mTokenID < (uint) mOwner.mNumAllocatedTokens && this.mTokenID != kInvalidTokenID;
+                // The uint cast folds the negative check into the upper bound: a token whose ID is
+                // not in the lookup (index -1) fails, and so does a stale entry at or past the
+                // allocated count. So only tokens mapped into [0, allocated count) are valid.
+                return mOwner != null && mOwner.IsInitialized && (uint) Index < (uint) mOwner.mNumAllocatedTokens && this.mTokenID != kInvalidTokenID;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -186,15 +199,15 @@ namespace Carbon.Core.Unity
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public bool Equals(LODGroupToken x, LODGroupToken y)
                 {
-                    return x.Equals(y);
+                    return x.mTokenID == y.mTokenID;
                 }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public int GetHashCode(LODGroupToken obj)
                 {
-                    // Must agree with Equals: every invalid token hashes to -1 so that equal
-                    // tokens share a hash.
-                    return obj.IsValid() ? obj.mTokenID : kInvalidTokenID;
+                    // Keys of mTokenLookup compare and hash by the raw ID, so a lookup never asks
+                    // IsValid, which itself looks the token up.
+                    return obj.mTokenID;
                 }
             }
         }
@@ -309,8 +322,9 @@ namespace Carbon.Core.Unity
             this.mMaximumLOD = LOD.High;
             this.mLODBias = 1.0f;
 
-            //mCurrentTokenID starts at MinValue to let us do easy wraparound
-            this.mCurrentTokenID = int.MinValue;
+            // mCurrentTokenID starts at 0 and counts up; the search for a free ID only runs once it
+            // has wrapped around to negative values.
+            this.mCurrentTokenID = 0;
             this.mNumAllocatedTokens = 0;
 
             this.mLODPool = new LODGroupData[kNumLODTokensMax];
@@ -335,7 +349,7 @@ namespace Carbon.Core.Unity
             }
             
             mNumAllocatedTokens = 0;
-            mCurrentTokenID = int.MinValue;
+            mCurrentTokenID = 0;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -382,11 +396,13 @@ namespace Carbon.Core.Unity
 
             // Unity's Plane(a,b,c) takes its normal from the winding of the points, so the point
             // order on each plane decides which side TestPlanesAABB treats as inside.
-            Plane frontFrustrumPlane = new Plane(frontBounds[0], frontBounds[1], frontBounds[2]);
-            Plane topFrustrumPlane = new Plane(farBounds[0], frontBounds[0], frontBounds[3]);
-            Plane bottomFrustrumPlane = new Plane(frontBounds[1], farBounds[1], frontBounds[2]);
-            Plane leftFrustrumPlane = new Plane(frontBounds[3], farBounds[2], farBounds[3]);
-            Plane rightFrustrumPlane = new Plane(frontBounds[2], frontBounds[1], farBounds[1]);
+            // Each side plane runs through its near and far bound and along the camera's right or
+            // up axis, wound so that its normal points into the frustum.
+            Plane frontFrustrumPlane = new Plane(frontBounds[1], frontBounds[0], frontBounds[2]);
+            Plane topFrustrumPlane = new Plane(frontBounds[0], frontBounds[0] + cam.transform.right, farBounds[0]);
+            Plane bottomFrustrumPlane = new Plane(frontBounds[1], farBounds[1], frontBounds[1] + cam.transform.right);
+            Plane leftFrustrumPlane = new Plane(frontBounds[2], frontBounds[2] + cam.transform.up, farBounds[2]);
+            Plane rightFrustrumPlane = new Plane(frontBounds[3], farBounds[3], frontBounds[3] + cam.transform.up);
 
             mCameraFrustumPlanes = new[]
             {

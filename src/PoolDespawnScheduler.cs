@@ -62,6 +62,15 @@ namespace Carbon.Core.Unity
         // --- Properties ---
         public int Count => mAwaitingDespawn.Count;
 
+        // --- Constructors ---
+        public PoolDespawnScheduler(PrefabPoolBase spawnPool)
+        {
+            mAwaitingDespawn = new HashSet<UnityEngine.Object>();
+            mRetiredList = new List<HashSet<DespawnData>>();
+            mSchedule = new SortedCollection<float, HashSet<DespawnData>>();
+            mSpawnPool = spawnPool;
+        }
+
         // --- Methods ---
 
         public bool HasNext()

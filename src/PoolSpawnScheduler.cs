@@ -51,14 +51,54 @@ namespace Carbon.Core.Unity
         /// </summary>
         private List<List<SpawnData>> mRetiredList;
         private PrefabPoolBase mSpawnPool;
-        public int Count { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        /// <summary>
+        /// The number of spawns waiting in the schedule.
+        /// </summary>
+        public int Count { [MethodImpl(MethodImplOptions.NoInlining)] get; private set; }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public PoolSpawnScheduler(PrefabPoolBase spawnPool)
+        {
+            mSchedule = new SortedCollection<float, List<SpawnData>>();
+            mRetiredList = new List<List<SpawnData>>();
+            mSpawnPool = spawnPool;
+        }
+
+        /// <summary>
+        /// True when a waiting spawn carries the instance as its data.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool Contains(Object instance)
+        {
+            foreach (List<SpawnData> spawnList in mSchedule.Values)
+            {
+                foreach (SpawnData spawnData in spawnList)
+                {
+                    if (ReferenceEquals(spawnData.Data, instance))
+                        return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Drops the waiting spawns that carry the instance as their data.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Remove(Object instance)
+        {
+            foreach (List<SpawnData> spawnList in mSchedule.Values)
+            {
+                Count -= spawnList.RemoveAll(spawnData => ReferenceEquals(spawnData.Data, instance));
+            }
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool HasNext()
         {
             // True only when the earliest scheduled time is not after the current Time.time; on an
             // empty schedule it is always false.
-            return mSchedule.Count > 0 && mSchedule.PeekKey() <= Time.time;
+            return mSchedule.Count > 0 && mSchedule.PeekKey() <= UnityEngine.Time.time;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -79,6 +119,7 @@ namespace Carbon.Core.Unity
 
                 mSchedule.Add(time, spawnData);
             }
+            ++Count;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -93,6 +134,7 @@ namespace Carbon.Core.Unity
             }
 
             mSchedule.Clear();
+            Count = 0;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -124,10 +166,23 @@ namespace Carbon.Core.Unity
                 }
 
                 // The batch is removed only after all its entries have spawned, so HasNext moves
-                // on to the next time.
+                // on to the next time; it is emptied before it is retired.
                 mSchedule.RemoveAt(0);
+                Count -= spawnList.Count;
+                spawnList.Clear();
                 mRetiredList.Add(spawnList);
             }
+        }
+
+        /// <summary>
+        /// A retired list when there is one, otherwise a new one.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private List<SpawnData> CreateSpawnDataList()
+        {
+            if (!mRetiredList.TryTakeLast(out var spawnDataList))
+                spawnDataList = new List<SpawnData>(kDefaultSpawnListCapacity);
+            return spawnDataList;
         }
     }
 }

@@ -17,6 +17,10 @@ namespace Carbon.Core.Unity
         private PoolSpawnScheduler mSpawnScheduler;
         private PoolDespawnScheduler mDespawnScheduler;
 
+        /// <summary>
+        /// The prefab's own transform: spawned instances are placed under it, so the spawn pool
+        /// manager finds their pool through the prefab's pool-aware script (its AuthoredPrefab).
+        /// </summary>
         public Transform InstanceParent = null;
         public readonly string PrefabName = null;
         private Object mPrefabObject;
@@ -41,20 +45,40 @@ namespace Carbon.Core.Unity
         public int TotalObjects => CacheList.Count;
         public int MaxInstances => mPoolProperties.MaxInstances;
 
+        /// <summary>
+        /// The despawned instances parked in the pool scene, ready to be spawned again.
+        /// </summary>
+        private BBIHashSet<Object> CacheList => mDespawnedInstances;
+
         public Object PrefabObject
         {
             get => mPrefabObject;
             private set => mPrefabObject = value;
         }
 
+        // --- Constructors ---
+        protected PrefabPoolBase(Object prefab, UnityObjectPoolAttributes.PoolsSpawnProperties poolProperties, Scene poolScene)
+        {
+            PrefabObject = prefab;
+            PrefabName = prefab.name;
+            mPrefabTransform = GetInstanceTransform(prefab);
+            InstanceParent = mPrefabTransform;
+            mPoolProperties = poolProperties;
+            mPoolScene = poolScene;
+            mSpawnedInstances = new BBIHashSet<Object>();
+            mDespawnedInstances = new BBIHashSet<Object>();
+            mSpawnScheduler = new PoolSpawnScheduler(this);
+            mDespawnScheduler = new PoolDespawnScheduler(this);
+        }
+
 
         /// <summary>
-        /// Queues the spawn in the spawn scheduler; nothing is instantiated or taken from the cache
-        /// until that scheduler fires.
+        /// Queues the spawn in the spawn scheduler at Time.time + delay; nothing is instantiated or
+        /// taken from the cache until that scheduler fires.
         /// </summary>
         public void SpawnWithDelay(float delay, Vector3 position, Quaternion orientation, object data = null )
         {
-            mSpawnScheduler.ScheduleSpawnAt(delay, position, orientation, data);
+            mSpawnScheduler.ScheduleSpawnAt(UnityEngine.Time.time + delay, position, orientation, data);
         }
 
         public Object Spawn(Vector3 position, Quaternion orientation, object data = null)
@@ -156,11 +180,13 @@ namespace Carbon.Core.Unity
         {
             // The delay is relative; it is turned into an absolute Time.time timestamp, which is
             // the key the scheduler sorts by.
-            mDespawnScheduler.ScheduleDespawnAt(Time.time + delay, instance, data);
+            mDespawnScheduler.ScheduleDespawnAt(UnityEngine.Time.time + delay, instance, data);
         }
 
         public void Despawn(Object instance, object data = null)
         {
+            instance = GetPooledObject(instance);
+
             // The hooks run while the instance is still active and parented, before it is
             // reparented into the pool scene and disabled.
             OnObjectDespawned(instance);
@@ -197,6 +223,9 @@ namespace Carbon.Core.Unity
             // Update call.
             mSpawnCountThisFrame = 0;
 
+            // Delayed spawns that are due go first and count against this update's budget.
+            mSpawnScheduler.Iterate();
+
             foreach(var instance in mSpawnedInstances)
             {
                 OnObjectActivatedQueue(instance);
@@ -212,6 +241,7 @@ namespace Carbon.Core.Unity
 
         public bool Contains(Object instance)
         {
+            instance = GetPooledObject(instance);
             return mDespawnedInstances.Contains(instance)
                 || mSpawnedInstances.Contains(instance);
         }
@@ -225,13 +255,77 @@ namespace Carbon.Core.Unity
             mDespawnScheduler.Clear();
         }
 
+        /// <summary>
+        /// Spawns one instance for the spawn scheduler at the origin (the scheduler places it);
+        /// null when the rate limit or MaxInstances refuses it.
+        /// </summary>
+        internal GameObject GetClone()
+        {
+            var realInstance = TrySpawnObject(Vector3.zero, Quaternion.identity);
+            if (realInstance == null)
+                return null;
+
+            mSpawnedInstances.Add(realInstance);
+            OnObjectInstanced(realInstance);
+            PostObjectActivation(realInstance, null);
+            return GetInstanceTransform(realInstance).gameObject;
+        }
+
         protected virtual void OnObjectInstanced(Object instance) {}
+
+        protected virtual void OnObjectDespawned(Object instance) {}
 
         protected virtual void PostObjectActivation(Object instance, object data) {}
 
         protected virtual void PostObjectActivationWithArgs<TArgsType>(UnityEngine.Object instance, TArgsType args, object data) {}
 
         protected virtual void PreObjectDeactivation(Object instance, object data) {}
+
+        /// <summary>
+        /// Activates a spawned instance that is still inactive, e.g. one cloned while its prefab
+        /// was switched off by SpawnPoolManager's DisablePrefabScope.
+        /// </summary>
+        private static void OnObjectActivatedQueue(Object instance)
+        {
+            SetObjectState(instance, true);
+        }
+
+        private Object TryTakeFromPoolCache()
+        {
+            return CacheList.TryPop(out var instance) ? instance : null;
+        }
+
+        private void RemoveInstance(Object instance)
+        {
+            mSpawnedInstances.Remove(instance);
+        }
+
+        /// <summary>
+        /// Destroys every instance parked in the pool.
+        /// </summary>
+        private void ClearCacheList()
+        {
+            foreach (var instance in CacheList)
+            {
+                DestroyObject(GetInstanceTransform(instance).gameObject);
+            }
+            CacheList.Clear();
+        }
+
+        /// <summary>
+        /// A GameObject handed to a pool of scripts (SpawnPoolManager's DespawnObject and Despawn
+        /// pass one) stands for its script of the prefab's type, when it has one.
+        /// </summary>
+        private Object GetPooledObject(Object instance)
+        {
+            if (instance is GameObject gameObject && PrefabObject is Component)
+            {
+                var script = gameObject.GetComponent(PrefabObject.GetType());
+                if (script != null)
+                    return script;
+            }
+            return instance;
+        }
 
         private UnityEngine.Object TrySpawnObject(Vector3 position, Quaternion orientation, bool useRateLimiting = true)
         {
@@ -265,6 +359,8 @@ namespace Carbon.Core.Unity
                     }
 
                     var newInstance = UnityEngine.GameObject.Instantiate(PrefabObject, position, orientation);
+                    // A pool-aware script learns which pool made it.
+                    (newInstance as IPoolAwareScript)?.OnInstantiated(this);
 
                     Debug.Log($"new instance of ({newInstance})");
 

@@ -18,10 +18,20 @@ namespace Carbon.Core.Unity
         private const int kExpectedPoolCount = 100;
 
         // -- Fields ---
-        private readonly Dictionary<Object, PrefabPoolBase> mPrefabPools;
+        private readonly Dictionary<Object, PrefabPoolBase> mPrefabPools = new Dictionary<Object, PrefabPoolBase>(kExpectedPoolCount);
         private UnityEngine.SceneManagement.Scene mPoolScene;
         private string mName = "";
 
+
+        /// <summary>
+        /// The program's spawn pool manager; the start initializes and updates it.
+        /// </summary>
+        public static SpawnPoolManager Default { get; } = new SpawnPoolManager();
+
+        /// <summary>
+        /// The scene the pools park their instances in.
+        /// </summary>
+        internal Scene PoolScene => mPoolScene;
 
         public string Name
         {
@@ -125,6 +135,23 @@ namespace Carbon.Core.Unity
 
         }
 
+        /// <summary>
+        /// Returns the instance to the Default manager's pool that holds it, or destroys it when
+        /// no pool holds it.
+        /// </summary>
+        public static void Despawn(GameObject instance)
+        {
+            foreach (var pool in Default.mPrefabPools.Values)
+            {
+                if (pool.Contains(instance))
+                {
+                    pool.Despawn(instance);
+                    return;
+                }
+            }
+            Object.Destroy(instance);
+        }
+
         public void DespawnObjectWithDelay(GameObject instance, float delay, object data)
         {
             var instanceParent = instance.transform.parent;
@@ -140,9 +167,9 @@ namespace Carbon.Core.Unity
 
         public TScriptType SpawnObject<TScriptType>(TScriptType prefab, Vector3 position, Quaternion orientation, Transform parent = null, object data = null) where TScriptType : MonoBehaviour, IPoolAwareScript
         {
-            // The scope object is created before the pool is looked up or created and the spawn
-            // happens.
-            var disable_scope = new DisablePrefabScope(prefab);
+            // The prefab is switched off from before the pool is looked up or created until this
+            // method returns, so a new clone starts inactive until the pool's next update.
+            using var disable_scope = new DisablePrefabScope(prefab);
 
             // The first call for a prefab fixes that pool's properties to kDefault; later calls
             // with other limits do not change them.
@@ -155,7 +182,7 @@ namespace Carbon.Core.Unity
 
         public TScriptType SpawnObjectLimited<TScriptType>(TScriptType prefab, Vector3 position, Quaternion orientation, UnityObjectPoolAttributes.PoolsSpawnProperties spawnLimits, Transform parent = null, object data = null) where TScriptType : MonoBehaviour, IPoolAwareScript
         {
-            var disable_scope  = new DisablePrefabScope(prefab);
+            using var disable_scope  = new DisablePrefabScope(prefab);
             // The limits only take effect if this call creates the pool; an existing pool keeps
             // the properties it was created with.
             var poolForPrefab = GetOrCreatePoolAwareSpawnPool(prefab, spawnLimits);
@@ -171,7 +198,7 @@ namespace Carbon.Core.Unity
             TArgsType args,
             object data = null) where TScriptType : MonoBehaviour, IPoolAwareScriptWithArgs<TArgsType>
         {
-            var disable_scope = new DisablePrefabScope(prefab);
+            using var disable_scope = new DisablePrefabScope(prefab);
 
             var poolForPrefab = GetOrCreatePoolAwareSpawnPool(prefab);
 

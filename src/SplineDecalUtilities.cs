@@ -18,11 +18,13 @@ namespace Carbon.Core.Unity
 		public const int kExpectedMaxSubdivisions = 100;
 
 		/// <summary>
-		/// These statics are never assigned here, so they hold Real's default value.
+		/// The t step tried first for each subdivision (ten per segment when the curve is gentle),
+		/// the smallest angle tolerance in radians (not read here), and the depth of the mesh below
+		/// the spline.
 		/// </summary>
-		private static Real kSubdivisionStep;
-		private static Real kMinimalAngleTolerance;
-		private static Real kMeshHeight;
+		private static readonly Real kSubdivisionStep = 0.1f;
+		private static readonly Real kMinimalAngleTolerance = 0.01f;
+		private static readonly Real kMeshHeight = Real.One;
 
         //-----------------------------------------------------------------------
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -34,22 +36,24 @@ namespace Carbon.Core.Unity
 			// this call; the code below assumes it holds at least two entries.
 			SubDivideSpline(spline, maxAngleTolerance, width, heightMultiplier, subdivisions);
 
-            // For 3 subdivisions this gives 3*6-2 = 16 vertices.
-            int vertexCount = subdivisions.Count * 6 - 2; // (6) sides for each subdivision, -4 vertices from each end cap, +2 verts for the second cap
+            // Four corners per subdivision: for 3 subdivisions this gives 12 vertices.
+            int vertexCount = subdivisions.Count * 4;
 				
 			Vector3[] vertices = new Vector3[vertexCount];
 			Vector3[] normals = new Vector3[vertexCount];
 			Vector2[] uvs = new Vector2[vertexCount];
 
-			// For 3 subdivisions this gives 8 faces, which is 24 triangle indices.
-			int triangleFaceCount = subdivisions.Count * 2 + 2; //two triangles per face, two end caps
+			// Two side faces of two triangles between each pair of subdivisions: for 3 subdivisions
+			// this gives 8 triangles, which is 24 triangle indices. The ends are left open.
+			int triangleFaceCount = (subdivisions.Count - 1) * 4;
             int[] triangles = new int[triangleFaceCount * 3];
             int endIndex = subdivisions.Count - 1;
 
             int sectionStart = 0;
 
-            // The first section writes indices 0 to 5 out of order so that the top pair (0,1) and
-            // the bottom pair (3,4) line up with the offsets AddSideFaceTriangles expects.
+            // Subdivision k keeps its top left, top right, bottom left and bottom right corners at
+            // vertices 4k to 4k+3, the layout AddSideFaceTriangles expects. The first section writes
+            // the four corners of the first subdivision and the top pair of the second.
             SplineSubdivision currentSubdivision = subdivisions[0];
 
             // Initial Top Left Corner
@@ -59,9 +63,9 @@ namespace Carbon.Core.Unity
             sectionStart++;
 
             // Initial Bottom Left Corner
-            vertices[3] = new Vector3(currentSubdivision.FlatLeftPoint.x, (float)currentSubdivision.Point.y - (float)kMeshHeight, currentSubdivision.FlatLeftPoint.y);
-            normals[3] = Vector3.left;
-            uvs[3] = new Vector2(0f, (float)currentSubdivision.ArcLength);
+            vertices[2] = new Vector3(currentSubdivision.FlatLeftPoint.x, (float)currentSubdivision.Point.y - (float)kMeshHeight, currentSubdivision.FlatLeftPoint.y);
+            normals[2] = Vector3.left;
+            uvs[2] = new Vector2(0f, (float)currentSubdivision.ArcLength);
             sectionStart++;
 
             // Initial Top Right Corner
@@ -71,15 +75,15 @@ namespace Carbon.Core.Unity
             sectionStart++;
 
             // Initial Bottom Right Corner
-            vertices[4] = new Vector3(currentSubdivision.FlatRightPoint.x, (float)currentSubdivision.Point.y - (float)kMeshHeight, currentSubdivision.FlatRightPoint.y);
-            normals[4] = Vector3.right;
-            uvs[4] = new Vector2(1f, (float)currentSubdivision.ArcLength);
+            vertices[3] = new Vector3(currentSubdivision.FlatRightPoint.x, (float)currentSubdivision.Point.y - (float)kMeshHeight, currentSubdivision.FlatRightPoint.y);
+            normals[3] = Vector3.right;
+            uvs[3] = new Vector2(1f, (float)currentSubdivision.ArcLength);
             sectionStart++;
 
             // Final Top Corners for first section
-            vertices[2] = new Vector3((float)subdivisions[1].Point.x, (float)subdivisions[1].Point.y, (float)subdivisions[1].Point.z);
-            normals[2] = Vector3.up;
-            uvs[2] = new Vector2(0f, (float)subdivisions[1].ArcLength);
+            vertices[4] = new Vector3((float)subdivisions[1].Point.x, (float)subdivisions[1].Point.y, (float)subdivisions[1].Point.z);
+            normals[4] = Vector3.up;
+            uvs[4] = new Vector2(0f, (float)subdivisions[1].ArcLength);
             sectionStart++;
 
             vertices[5] = new Vector3((float)subdivisions[1].Point.x, (float)subdivisions[1].Point.y, (float)subdivisions[1].Point.z);
@@ -87,16 +91,16 @@ namespace Carbon.Core.Unity
             uvs[5] = new Vector2(1f, (float)subdivisions[1].ArcLength);
             sectionStart++;
 
-            // Each pass adds four vertices: top left, bottom left, top right, bottom right, in
-            // that order, starting at sectionStart.
+            // Each pass adds four vertices from sectionStart: the bottom pair of the current
+            // subdivision, then the top pair of the next.
             for (int i = 1; i < endIndex; i++)
             {
                 SplineSubdivision nextSubdivision = subdivisions[i + 1];
 
-                int topLeftCornerIndex = sectionStart;
-                int bottomLeftCornerIndex = topLeftCornerIndex + 1;
-                int topRightCornerIndex = topLeftCornerIndex + 2;
-                int bottomRightCornerIndex = topLeftCornerIndex + 3;
+                int bottomLeftCornerIndex = sectionStart;
+                int bottomRightCornerIndex = bottomLeftCornerIndex + 1;
+                int topLeftCornerIndex = bottomLeftCornerIndex + 2;
+                int topRightCornerIndex = bottomLeftCornerIndex + 3;
                 
                 // Top Left Corner
                 vertices[topLeftCornerIndex] = new Vector3((float)nextSubdivision.Point.x, (float)nextSubdivision.Point.y, (float)nextSubdivision.Point.z);
@@ -433,12 +437,13 @@ namespace Carbon.Core.Unity
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void AddSideFaceTriangles(int[] triangles, int i)
 		{
-			// i*6-2 fits the vertex layout, since each subdivision after the first adds 4 vertices
-			// after the 6 starting ones, but here it is used as a triangle index.
-			int currentTriangleStart = (i * 6) - 2;
-			int nextTriangleStart = currentTriangleStart + 6;
-			int leftSideTriangle = TriangulateQuad(triangles, currentTriangleStart, 0, 3, nextTriangleStart, nextTriangleStart + 3);
-			TriangulateQuad(triangles, leftSideTriangle, 1, 4, nextTriangleStart + 1, nextTriangleStart + 4);
+			// Section i joins subdivisions i-1 and i, whose corners start at vertices 4(i-1) and 4i;
+			// each section writes 12 triangle indices.
+			int currentTriangleStart = (i - 1) * 12;
+			int currentVertexStart = (i - 1) * 4;
+			int nextVertexStart = currentVertexStart + 4;
+			int leftSideTriangle = TriangulateQuad(triangles, currentTriangleStart, currentVertexStart, currentVertexStart + 2, nextVertexStart, nextVertexStart + 2);
+			TriangulateQuad(triangles, leftSideTriangle, currentVertexStart + 1, currentVertexStart + 3, nextVertexStart + 1, nextVertexStart + 3);
 		}
 
         //-----------------------------------------------------------------------
@@ -469,8 +474,8 @@ namespace Carbon.Core.Unity
 			Vector3 adjustedLeftPoint = (Vector3)leftPoint + GetVerticalOffsetVector(leftPoint, localOrigin);
 			Vector3 adjustedRightPoint = (Vector3)rightPoint + GetVerticalOffsetVector(rightPoint, localOrigin);
 
-			flatLeftPoint = adjustedLeftPoint;
-			flatRightPoint = adjustedRightPoint;
+			flatLeftPoint = new Vector2(adjustedLeftPoint.x, adjustedLeftPoint.z);
+			flatRightPoint = new Vector2(adjustedRightPoint.x, adjustedRightPoint.z);
 		}
 
         //-----------------------------------------------------------------------

@@ -35,6 +35,17 @@ namespace Carbon.Core.Unity
 
         public delegate void AsyncLoadCompletedCallback(StreamableAssetDescriptor forAsset,
                                                         UnityEngine.Object mainAsset);
+
+        public StreamableAssetContainer(UnityEngine.AssetBundle assetBundle, StreamableAssetDescriptor descriptor)
+        {
+            this.mAssetBundle = assetBundle;
+            this.mDescriptor = descriptor;
+            this.mLoadedAssetTypesMap = new Dictionary<Type, UnityEngine.Object>(kMaxExpectedTypeVariantsForAsset);
+            string extension = Path.GetExtension(descriptor.AssetGuid());
+            this.mAssetType = Array.Exists(kGameObjectFileExtensions, e => e.EqualsIgnoreCaseN(extension))
+                ? AssetType.GameObject
+                : AssetType.LooseAsset;
+        }
         
         /// <summary>
         /// Marks the provided asset as loaded such that any requests for the same unity object can return the same object reference.
@@ -72,7 +83,7 @@ namespace Carbon.Core.Unity
                 }
             }
             
-            Debug.LogError($"Asset ${this.mDescriptor.propertyName} isn't an instance of the requested type {typeof(T).Name}");
+            Debug.LogError($"Asset {this.mDescriptor.propertyName} isn't an instance of the requested type {typeof(T).Name}");
             return null;
         }
 

@@ -63,7 +63,7 @@ namespace Carbon.Core.Unity
             TransformCoordSpace(ref v1);
             TransformCoordSpace(ref v2);
 
-            ((UnityDebugDraw)DebugDraw.Instance).DrawLine(v1, v2, lineWidth, rgba);
+            ((UnityDebugDraw)DebugDraw.Instance).DrawLine(v1, v2, lineWidth, rgba, this);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -73,7 +73,7 @@ namespace Carbon.Core.Unity
             for(int i = 0; i < points.Length; ++i)
             { TransformCoordSpace(ref points[i]); }
 
-            ((UnityDebugDraw)DebugDraw.Instance).DrawFilledPolygon(points, rgba);
+            ((UnityDebugDraw)DebugDraw.Instance).DrawFilledPolygon(points, rgba, this);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -242,7 +242,7 @@ namespace Carbon.Core.Unity
                 SubIndex            = ReserveGroupSubIndexForThread(threadId),
 
                 ThreadId            = threadId,
-                GroupIndex          = 0,
+                GroupIndex          = GetGroupIndex(opacity, drawSpace),
                 DrawSpace           = drawSpace,
             };
         }
@@ -260,12 +260,12 @@ namespace Carbon.Core.Unity
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void BeginTick()
         {
-            // Clears the thread cache outside the lock, while other threads may read it.
             ClearOldDurations();
-            mThreadIdToGroupSubIndex.Clear();
 
             lock(mLockObject)
             {
+                mThreadIdToGroupSubIndex.Clear();
+
                 if(mDurationGroups.Count == 0)
                 {
                     mDurationGroups.Add(new DurationDrawGroup
@@ -277,11 +277,10 @@ namespace Carbon.Core.Unity
                         Verts              = new List<Vector3>(),
                         ThreadId           = Clock.ThreadId,
                     });
-
-                    // Re-adds the main thread at slot 0 only on the first tick; later ticks leave
-                    // the cache empty after the clear.
-                    mThreadIdToGroupSubIndex.Add(Clock.ThreadId, 0);
                 }
+
+                // The main thread takes slot 0 again each tick, before any partial tick takes one.
+                mThreadIdToGroupSubIndex.Add(Clock.ThreadId, 0);
             }
         }
 
@@ -300,18 +299,23 @@ namespace Carbon.Core.Unity
                 }
 
 
-                // Only a thread's first partial tick takes a slot; the slot indexes both the
-                // staging lists and mThreadInTick.
+                // Only a thread's first partial tick since BeginTick takes a slot, the next after
+                // those taken this tick; the slot indexes mThreadInTick and every group's staged
+                // and output lists.
                 if (!mThreadIdToGroupSubIndex.ContainsKey(Clock.ThreadId))
                 {
-                    mThreadInTick.Add(false);
+                    int slot = mThreadIdToGroupSubIndex.Count;
+                    mThreadIdToGroupSubIndex.Add(Clock.ThreadId, slot);
 
-                    // Uses group 0 only, so mGroups[0] must exist; other groups get no extra
-                    // per-thread lists.
-                    mThreadIdToGroupSubIndex.Add(Clock.ThreadId, mGroups[0].StagedVertsByThread.Count);
+                    while(mThreadInTick.Count <= slot)
+                    {
+                        mThreadInTick.Add(false);
+                    }
 
-                    mGroups[0].StagedVertsByThread.Add(new List<Vector3>());
-                    mGroups[0].StagedColorsByThread.Add(new List<Color32>());
+                    foreach(var group in mGroups)
+                    {
+                        AddThreadSlots(group, slot);
+                    }
                 }
             }
         }
@@ -377,13 +381,13 @@ namespace Carbon.Core.Unity
 
                     int activeQuads = 0;
                     {
-                        // Finds the highest slot marked done this tick; it stays 0 when no thread
-                        // finished a partial tick.
+                        // Counts the slots up to the highest one marked done this tick; it stays 0
+                        // when no thread finished a partial tick.
                         for(int i = mThreadInTick.Count - 1; i >= 0; --i)
                         {
                             if(mThreadInTick[i])
                             {
-                                activeQuads = i;
+                                activeQuads = i + 1;
                                 break;
                             }
                         }
@@ -407,8 +411,6 @@ namespace Carbon.Core.Unity
                         group.CommandBuffer.Clear();
                     }
 
-                    // The upper bound is exclusive, so the slot equal to activeQuads is not copied
-                    // this pass.
                     for(int i = 1; i < activeQuads; ++i)
                     {
                         if(group.StagedVertsByThread[i].Count > 0)
@@ -422,6 +424,17 @@ namespace Carbon.Core.Unity
                     }
                 }
 
+
+                // Shapes with a lifetime are output on every Present until ClearOldDurations drops
+                // them.
+                foreach(var duration in mDurationGroups)
+                {
+                    if(duration.GroupIndex >= 0)
+                    {
+                        mGroups[duration.GroupIndex].OutputVertsByThread[0].AddRange(duration.Verts);
+                        mGroups[duration.GroupIndex].GeneratedColorsByThread[0].AddRange(duration.Colors);
+                    }
+                }
 
                 {
                     // Ideally we'd just clear out the range needed, but clearing the entirety
@@ -478,13 +491,160 @@ namespace Carbon.Core.Unity
                 Log.Error("Opacities must be in proper order!");
             }
 
+            // A group made after partial ticks took slots gets lists for those slots too.
+            AddThreadSlots(debugDrawGroup, mThreadInTick.Count - 1);
+
             mGroups.Add(debugDrawGroup);
         }
 
+        /// <summary>
+        /// Grows the group's staged and output lists so that they have an entry for slot.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void AddThreadSlots(DebugDrawGroup group, int slot)
+        {
+            while(group.StagedVertsByThread.Count <= slot)
+            {
+                group.StagedVertsByThread.Add(new List<Vector3>());
+                group.StagedColorsByThread.Add(new List<Color32>());
+                group.OutputVertsByThread.Add(new List<Vector3>());
+                group.GeneratedColorsByThread.Add(new List<Color32>());
+            }
+        }
+
+        /// <summary>
+        /// The duration group holding the shapes of a context with a lifetime: one per start time,
+        /// lifetime, group and thread, made on the first shape. Call under the lock.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private DurationDrawGroup ReserveDurationGroup(DebugDrawContext context)
         {
-            return mDurationGroups[0];
+            foreach(var duration in mDurationGroups)
+            {
+                if(duration.StartSystemTick == context.StartTime && duration.MilliSecondsToLive == context.Milliseconds &&
+                   duration.GroupIndex == context.GroupIndex && duration.ThreadId == context.ThreadId)
+                {
+                    return duration;
+                }
+            }
+
+            var created = new DurationDrawGroup
+            {
+                MilliSecondsToLive = context.Milliseconds,
+                StartSystemTick    = context.StartTime,
+                GroupIndex         = context.GroupIndex,
+                ThreadId           = context.ThreadId,
+                Colors             = new List<Color32>(),
+                Verts              = new List<Vector3>(),
+            };
+            mDurationGroups.Add(created);
+            return created;
+        }
+
+        /// <summary>
+        /// Drops the duration groups whose lifetime has run out by now. The first duration group
+        /// (lifetime -1) only counts reserved sub-indices and is kept.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ClearOldDurations()
+        {
+            lock(mLockObject)
+            {
+                long now = Clock.NowNS;
+                mDurationGroups.RemoveAll(duration => duration.MilliSecondsToLive >= 0 &&
+                    now - duration.StartSystemTick >= duration.MilliSecondsToLive * 1000000L);
+            }
+        }
+
+        /// <summary>
+        /// The camera event a group's command buffer runs at: ShapesNoDepthOccludeTernary, the
+        /// only opacity, is drawn over everything, so after everything.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static CameraEvent GetCameraEvent(DrawOpacity opacity)
+        {
+            return CameraEvent.AfterEverything;
+        }
+
+        /// <summary>
+        /// Stages a line as one quad lineWidth wide: across the line in the screen plane, or level
+        /// with the ground in world space (across the z axis for a vertical line).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void DrawLine(Vector3 v1, Vector3 v2, float lineWidth, uint rgba, DebugDrawContext context)
+        {
+            Vector3 axis = context.DrawSpace == DrawCoordinates.WorldSpace ? Vector3.up : Vector3.forward;
+            Vector3 side = Vector3.Cross(v2 - v1, axis).normalized;
+            if(side == Vector3.zero)
+            {
+                side = Vector3.Cross(v2 - v1, Vector3.forward).normalized;
+            }
+            side *= lineWidth * 0.5f;
+
+            lock(mLockObject)
+            {
+                mVertexScratchpad.Clear();
+                mVertexScratchpad.Add(v1 - side);
+                mVertexScratchpad.Add(v1 + side);
+                mVertexScratchpad.Add(v2 + side);
+                mVertexScratchpad.Add(v2 - side);
+                StageVertices(mVertexScratchpad, rgba, context);
+            }
+        }
+
+        /// <summary>
+        /// Stages a convex polygon as a fan of quads from its first point, each covering two of
+        /// the fan's triangles; a last lone triangle repeats its final point. Four points give one
+        /// quad of those points.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void DrawFilledPolygon(Vector3[] points, uint rgba, DebugDrawContext context)
+        {
+            lock(mLockObject)
+            {
+                mVertexScratchpad.Clear();
+                for(int i = 1; i + 1 < points.Length; i += 2)
+                {
+                    mVertexScratchpad.Add(points[0]);
+                    mVertexScratchpad.Add(points[i]);
+                    mVertexScratchpad.Add(points[i + 1]);
+                    mVertexScratchpad.Add(points[Mathf.Min(i + 2, points.Length - 1)]);
+                }
+                StageVertices(mVertexScratchpad, rgba, context);
+            }
+        }
+
+        /// <summary>
+        /// Adds the vertices, each with the colour unpacked from rgba (r in the low byte), to the
+        /// calling thread's staged lists of the context's group (slot 0 for a thread without a
+        /// slot), or to the context's duration group when its shapes have a lifetime. Call under
+        /// the lock.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void StageVertices(List<Vector3> verts, uint rgba, DebugDrawContext context)
+        {
+            var colour = new Color32((byte)rgba, (byte)(rgba >> 8), (byte)(rgba >> 16), (byte)(rgba >> 24));
+
+            List<Vector3> stagedVerts;
+            List<Color32> stagedColors;
+            if(context.DiscardAtEndOfFrame)
+            {
+                mThreadIdToGroupSubIndex.TryGetValue(Clock.ThreadId, out int slot);
+                stagedVerts  = mGroups[context.GroupIndex].StagedVertsByThread[slot];
+                stagedColors = mGroups[context.GroupIndex].StagedColorsByThread[slot];
+            }
+            else
+            {
+                var duration = ReserveDurationGroup(context);
+                stagedVerts  = duration.Verts;
+                stagedColors = duration.Colors;
+            }
+
+            stagedVerts.AddRange(verts);
+            for(int i = 0; i < verts.Count; ++i)
+            {
+                stagedColors.Add(colour);
+            }
         }
 
         #region Utility functions

@@ -12,6 +12,29 @@ namespace Carbon.Core.Unity
         private List<bool> mInitialRendererStates = null;
         private readonly List<UnityEngine.Renderer> mRenderersScratchpad = new(kExpectedRenderers);
 
+        // --- Constructors ---
+        /// <summary>
+        /// Records the enabled flag of each of the prefab's renderers, inactive children included.
+        /// </summary>
+        public UnityGameObjectPrefabPool(UnityEngine.GameObject prefab, UnityObjectPoolAttributes.PoolsSpawnProperties spawnPoolProperties, UnityEngine.SceneManagement.Scene poolScene)
+            : base(prefab, spawnPoolProperties, poolScene)
+        {
+            prefab.GetComponentsInChildren(true, mRenderersScratchpad);
+            mInitialRendererStates = new List<bool>(mRenderersScratchpad.Count);
+            foreach (var renderer in mRenderersScratchpad)
+            {
+                mInitialRendererStates.Add(renderer.enabled);
+            }
+            mRenderersScratchpad.Clear();
+        }
+
+        /// <summary>
+        /// The pool parks its instances in the Default spawn pool manager's scene.
+        /// </summary>
+        public UnityGameObjectPrefabPool(UnityEngine.GameObject prefab, UnityObjectPoolAttributes.PoolsSpawnProperties spawnPoolProperties)
+            : this(prefab, spawnPoolProperties, SpawnPoolManager.Default.PoolScene)
+        {
+        }
 
         /// <summary>
         /// Restores each child renderer's enabled flag from mInitialRendererStates, matched by

@@ -6,7 +6,7 @@ namespace Carbon.Core.Unity
     {
         public static bool ContainsLayer(this LayerMask mask, int layer)
         {
-            // Tests bit number layer, e.g. layer 3 checks mask bit 8.
+            // Tests bit number layer, e.g. layer 3 checks the mask bit of value 8 (1 << 3).
             return (mask.value & (1 << layer)) != 0;
         }
     }

@@ -20,7 +20,20 @@ namespace Carbon.Core.Unity
 
         private bool mTeeLogsToUnity;
 
-        private readonly ThreadLocalData<bool> mEnteredLogSystemAlready;
+        // Set on a thread while FallbackLogMessage hands a message to the engine's logger; shared
+        // by every instance, as Log and the engine's logger are.
+        private static readonly ThreadLocalData<bool> sEnteredLogSystemAlready = new ThreadLocalData<bool>();
+
+        /// <summary>
+        /// Default settings; the engine's handler at this time is kept to receive the messages
+        /// that are forwarded to the engine while these hooks are its handler.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public UnityLogHooks()
+        {
+            mUnityLogSettings = new UnityLogSettings();
+            mUnityLogHandler = UnityEngine.Debug.unityLogger.logHandler;
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override BuildInfo GetBuildInfo()
@@ -109,6 +122,14 @@ namespace Carbon.Core.Unity
             // We don't want this to happen in retail instances because the Unity framework
             // damn near pauses when logging to the console.
 
+            // A message that the log code is forwarding to the engine goes on to the engine's own
+            // handler, so it does not come back into Log.
+            if(sEnteredLogSystemAlready.Value)
+            {
+                mUnityLogHandler.LogFormat(logType, context, format, args);
+                return;
+            }
+
 #if(!USE_CARBON_LOGS_ONLY_IN_RETAIL)
 
             if(mUnityLogSettings.FallbackUnityToCarbon)
@@ -157,7 +178,15 @@ namespace Carbon.Core.Unity
 
             if(mUnityLogSettings.TeeCarbonToNative)
             {
-                UnityEngine.Debug.unityLogger.Log(logType, UnityFormatLogMessage(sender, sev, channel, message, stackTraceString));
+                sEnteredLogSystemAlready.Value = true;
+                try
+                {
+                    UnityEngine.Debug.unityLogger.Log(logType, UnityFormatLogMessage(sender, sev, channel, message, stackTraceString));
+                }
+                finally
+                {
+                    sEnteredLogSystemAlready.Value = false;
+                }
             }
         }
 
@@ -174,7 +203,7 @@ namespace Carbon.Core.Unity
         [Conditional("FEATURE_ASSERT_DEBUG")]
         private void FailIfReenteringLogSystem()
         {
-            Log.Assert(mEnteredLogSystemAlready.Value == false, "Unity code is trying to log data from the same context it's been inside the log code");
+            Log.Assert(sEnteredLogSystemAlready.Value == false, "Unity code is trying to log data from the same context it's been inside the log code");
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

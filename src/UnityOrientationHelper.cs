@@ -16,18 +16,18 @@ namespace Carbon.Core.Unity
         public static Quaternion Orientation2ToQuaternion(Orientation2 orientation)
         {
             float angleDegrees = (float)Q64.ToDegrees(orientation.CounterClockwiseAngle);
-            return Quaternion.Euler(new Vector3(0.0f, angleDegrees, 0.0f));
+            return Quaternion.Euler(new UnityEngine.Vector3(0.0f, angleDegrees, 0.0f));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Orientation2 QuaternionToOrientation2(Quaternion quaternion)
         {
-            Vector3 vec = UnityOrientationHelper.DefaultSimForward;
-            Vector3 vec2 = quaternion * vec;
+            UnityEngine.Vector3 vec = UnityOrientationHelper.DefaultSimForward;
+            UnityEngine.Vector3 vec2 = quaternion * vec;
             // Acos gives only the unsigned angle 0 to π; the sign of the cross product's Y picks
             // the direction.
             var result = Q64.Acos(((Vector3In64)DefaultSimForward).Dot((Vector3In64)vec2));
-            var isNegative = Vector3.Cross(UnityOrientationHelper.DefaultSimForward, vec2).y < 0;
+            var isNegative = UnityEngine.Vector3.Cross(UnityOrientationHelper.DefaultSimForward, vec2).y < 0;
 
             return Orientation2.FromCounterClockwiseAngle(isNegative ? -result : result);
         }
@@ -49,7 +49,7 @@ namespace Carbon.Core.Unity
         {
             // Sim x maps to Unity X and sim y to Unity Z; a zero vector makes LookRotation return
             // identity.
-            var vector = new Vector3((float)orientation.x, 0.0f, (float)orientation.y);
+            var vector = new UnityEngine.Vector3((float)orientation.x, 0.0f, (float)orientation.y);
             return Quaternion.LookRotation(vector);
         }
 
@@ -57,7 +57,7 @@ namespace Carbon.Core.Unity
         public static OrientationVector QuaternionToSimOrientation(Quaternion quat)
         {
             // The rotated forward's X and Z are kept and Y is dropped, so pitch is lost.
-            var vec = quat * Vector3.forward;
+            var vec = quat * UnityEngine.Vector3.forward;
             return new OrientationVector(((Vector3In64)vec).x, ((Vector3In64)vec).z);
         }
 
@@ -74,7 +74,7 @@ namespace Carbon.Core.Unity
             var e64 = (Vector3In64)euler;
             // The Y euler angle is negated to turn the Unity angle into the pres files'
             // counter-clockwise degrees; X and Z are discarded.
-            return Quaternion.Euler(new Vector3(0.0f, -(float)e64.y, 0.0f));
+            return Quaternion.Euler(new UnityEngine.Vector3(0.0f, -(float)e64.y, 0.0f));
         }
 
         public static readonly UnityEngine.Vector3 DefaultSimForward = UnityEngine.Vector3.forward;

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Carbon.Core.Unity
 {
@@ -9,6 +10,19 @@ namespace Carbon.Core.Unity
     /// </summary>
     public sealed class UnityPrefabPool<TPoolableType> : PrefabPoolBase where TPoolableType : MonoBehaviour, IPoolAwareScript
     {
+        // --- Constructors ---
+        public UnityPrefabPool(TPoolableType prefab, UnityObjectPoolAttributes.PoolsSpawnProperties spawnPoolProperties, Scene poolScene)
+            : base(prefab, spawnPoolProperties, poolScene)
+        {
+        }
+
+        /// <summary>
+        /// The pool parks its instances in the Default spawn pool manager's scene.
+        /// </summary>
+        public UnityPrefabPool(TPoolableType prefab, UnityObjectPoolAttributes.PoolsSpawnProperties spawnPoolProperties)
+            : this(prefab, spawnPoolProperties, SpawnPoolManager.Default.PoolScene)
+        {
+        }
 
         // --- Methods ---
 

@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using Carbon.Core.Numerics.Q64;
@@ -28,6 +29,8 @@ namespace Carbon.Core.Unity
         const float kSliderToColour = 1f/255f;
 
         private ColourSelectorMode mCurrColourMode = ColourSelectorMode.RGB;
+
+        private bool mFoldoutOpen = true;
 
         const float kTextInputWidth = 150.0f;
 
@@ -202,6 +205,28 @@ namespace Carbon.Core.Unity
 
             return dirty;
         }
+
+        /// <summary>
+        /// A full-width toggle titled with an arrow and the title; a click opens or closes the
+        /// section under it, which starts open. Returns whether it is open.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool FoldoutTitleBar(string title)
+        {
+            mFoldoutOpen = GUILayout.Toggle(mFoldoutOpen, (mFoldoutOpen ? "▼ " : "► ") + title);
+            return mFoldoutOpen;
+        }
+
+        /// <summary>
+        /// Runs draw inside a horizontal group drawn as a box and hands back what it returned.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void WrapWithHorizontalBox(Func<bool> draw, out bool result)
+        {
+            GUILayout.BeginHorizontal(GUI.skin.box);
+            result = draw();
+            GUILayout.EndHorizontal();
+        }
     }
 
     public partial class SliderTextFieldCombo
@@ -218,6 +243,26 @@ namespace Carbon.Core.Unity
         readonly float mTextFieldWidth;
 
         bool mTextFieldFocusedPreviousFrame;
+
+        const float kTextFieldWidth = 50.0f;
+        static int sComboCount;
+
+        /// <summary>
+        /// inputString is the field's first text and the value starts at what it parses to;
+        /// stringFormat (a string.Format pattern) formats the value into the field after a slider
+        /// move. Each combo names its field uniquely, so focus is told apart between combos.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public SliderTextFieldCombo(string inputString, string stringFormat, float minValue, float maxValue)
+        {
+            mInputString = inputString;
+            float.TryParse(inputString, out mFloatValue);
+            mStringFormat = stringFormat;
+            mMinValue = minValue;
+            mMaxValue = maxValue;
+            mTextFieldWidth = kTextFieldWidth;
+            mTextFieldControlName = "SliderTextFieldCombo" + (++sComboCount);
+        }
 
 
         float mFloatValue;
@@ -298,7 +343,7 @@ namespace Carbon.Core.Unity
 
                 if (prevGuiVal != mFloatValue)
                 {
-                    mInputString = mFloatValue.ToString(mStringFormat);
+                    mInputString = string.Format(mStringFormat, mFloatValue);
                     // Drops keyboard focus so the next frame does not treat the field as focused
                     // and refill it.
                     GUIUtility.keyboardControl = -1;

@@ -20,6 +20,9 @@ namespace UnityEngine
 
         public static string version => "1.0";
 
+        // The player's data folder: as a Unity player's <program>_Data folder, beside the running program.
+        public static string dataPath => System.IO.Path.Combine(AppContext.BaseDirectory, productName + "_Data");
+
         // The player for the operating system the stand-in runs on.
         public static RuntimePlatform platform =>
             OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer

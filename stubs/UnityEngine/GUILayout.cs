@@ -104,6 +104,16 @@ namespace UnityEngine
             StandInEndGroup();
         }
 
+        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options)
+        {
+            StandInBeginGroup(true, style, options);
+        }
+
+        public static void EndHorizontal()
+        {
+            StandInEndGroup();
+        }
+
         public static void Label(string text, params GUILayoutOption[] options)
         {
             GUI.StandInLabel(NextRect(options, GUI.skin.label.CalcSize(new GUIContent(text)).x), text);

@@ -163,7 +163,7 @@ namespace UnityEngine
             mComponents.Remove(component);
         }
 
-        private Component GetComponent(Type type)
+        public Component GetComponent(Type type)
         {
             return mComponents.Find(type.IsInstanceOfType);
         }

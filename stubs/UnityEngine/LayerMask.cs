@@ -1,4 +1,8 @@
 // Stand-in for the Unity engine (not Unity's code): LayerMask and the layer names.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
 namespace UnityEngine
 {
     public struct LayerMask
@@ -28,20 +32,34 @@ namespace UnityEngine
         public static int NameToLayer(string layerName)
         {
             sLayerNames ??= ReadLayerNames();
-            return layerName != null ? System.Array.IndexOf(sLayerNames, layerName) : -1;
+            return layerName != null ? Array.IndexOf(sLayerNames, layerName) : -1;
         }
 
-        // The one place the layer names come from: Unity's built-in layers; the project's own
-        // layers (its tag manager settings) are to be read here as well.
+        // The one place the layer names come from: the project's tag manager settings
+        // (ProjectSettings/TagManager.asset, copied beside the program), whose "layers:" list
+        // holds the 32 layers in order; an entry with no name is an unnamed layer.
         private static string[] ReadLayerNames()
         {
-            var names = new string[32];
-            names[0] = "Default";
-            names[1] = "TransparentFX";
-            names[2] = "Ignore Raycast";
-            names[4] = "Water";
-            names[5] = "UI";
-            return names;
+            string path = Path.Combine(AppContext.BaseDirectory, "ProjectSettings", "TagManager.asset");
+            var names = new List<string>();
+            bool inLayers = false;
+            foreach (string line in File.ReadAllLines(path))
+            {
+                if (line == "  layers:")
+                {
+                    inLayers = true;
+                }
+                else if (inLayers && line.StartsWith("  -"))
+                {
+                    string name = line.Substring(3).Trim();
+                    names.Add(name.Length > 0 ? name : null);
+                }
+                else if (inLayers)
+                {
+                    break;
+                }
+            }
+            return names.ToArray();
         }
     }
 }

@@ -5,10 +5,10 @@ namespace Carbon.Core
 {
     /// <summary>
     /// Breaks circles and cones into lines and polygons for the drawer. The context has already
-    /// put the center or apex into its draw space, so the points go straight to the drawer rather
-    /// than through the context, which would convert them a second time. Circles lie in the ground
-    /// plane (x, z) in WorldSpace and in the screen plane (x, y) otherwise; cones lie in the
-    /// ground plane.
+    /// put the center or apex into its draw space, so the points go straight to the drawer (with
+    /// the context, for its group and lifetime) rather than through the context, which would
+    /// convert them a second time. Circles lie in the ground plane (x, z) in WorldSpace and in
+    /// the screen plane (x, y) otherwise; cones lie in the ground plane.
     /// </summary>
     public static class NativeDraw
     {
@@ -19,13 +19,13 @@ namespace Carbon.Core
             Vector3[] points = GetCirclePoints(center, radius, numVertices, context.DrawSpace);
             for (int i = 0; i < points.Length; ++i)
             {
-                Drawer.DrawLine(points[i], points[(i + 1) % points.Length], lineWidth, rgba);
+                Drawer.DrawLine(points[i], points[(i + 1) % points.Length], lineWidth, rgba, context);
             }
         }
 
         public static void DrawFilledCircle(Vector3 center, float radius, uint rgba, int numVertices, UnityDebugDrawContext context)
         {
-            Drawer.DrawFilledPolygon(GetCirclePoints(center, radius, numVertices, context.DrawSpace), rgba);
+            Drawer.DrawFilledPolygon(GetCirclePoints(center, radius, numVertices, context.DrawSpace), rgba, context);
         }
 
         /// <summary>
@@ -38,15 +38,15 @@ namespace Carbon.Core
             float stepDegrees = (angleRadians * Mathf.Rad2Deg) / numVertices;
 
             Vector3 previous = apex + direction2D * (Quaternion.AngleAxis(-halfAngleDegrees, Vector3.up) * Vector3.forward) * radius;
-            Drawer.DrawLine(apex, previous, lineWidth, rgba);
+            Drawer.DrawLine(apex, previous, lineWidth, rgba, context);
             for (int i = 1; i <= numVertices; ++i)
             {
                 Quaternion turn = Quaternion.AngleAxis(-halfAngleDegrees + stepDegrees * i, Vector3.up);
                 Vector3 point = apex + direction2D * (turn * Vector3.forward) * radius;
-                Drawer.DrawLine(previous, point, lineWidth, rgba);
+                Drawer.DrawLine(previous, point, lineWidth, rgba, context);
                 previous = point;
             }
-            Drawer.DrawLine(previous, apex, lineWidth, rgba);
+            Drawer.DrawLine(previous, apex, lineWidth, rgba, context);
         }
 
         private static Vector3[] GetCirclePoints(Vector3 center, float radius, int numVertices, DebugDraw.DrawCoordinates drawSpace)

@@ -6,8 +6,8 @@ using System.Threading;
 namespace Carbon.Core.Services
 {
     /// <summary>
-    /// Binding helpers for service owners. An owner records which users it has bound to which
-    /// services; each pair is bound once, and FirstCached finds a bound user by type.
+    /// Binding helpers for service owners. An owner records which users are bound to which
+    /// services; each pair is recorded once, and FirstCached finds a bound user by type.
     /// </summary>
     public static class ServiceExtensions
     {
@@ -25,8 +25,10 @@ namespace Carbon.Core.Services
         // --- Methods ---
 
         /// <summary>
-        /// Binds user to service when user is an IUse of TService, once per pair: the pair is
-        /// recorded before user.Bind runs, so a Bind that calls back here does nothing more.
+        /// Records that user is bound to service, once per pair. It does not call the user's
+        /// IUse.Bind: a service records its users from its register call, which is also what an
+        /// IUse user's Bind calls (DebuggerServiceBase.Bind calls RegisterDebugService), so
+        /// calling it back would register the user twice.
         /// </summary>
         public static void Bind<TService>(this object owner, object user, TService service)
         {
@@ -39,16 +41,10 @@ namespace Carbon.Core.Services
             record.Users.Add(user);
             record.Services.Add(service);
             record.FirstByType.Clear();
-
-            if (user is IUse<TService> use)
-            {
-                use.Bind(service);
-            }
         }
 
         /// <summary>
-        /// Undoes Bind for the pair; the pair is forgotten before user.Unbind runs, so an Unbind
-        /// that calls back here does nothing more.
+        /// Forgets the pair that Bind recorded; like Bind it does not call the user back.
         /// </summary>
         public static void Unbind<TService>(this object owner, object user, TService service)
         {
@@ -66,11 +62,6 @@ namespace Carbon.Core.Services
             record.Users.RemoveAt(index);
             record.Services.RemoveAt(index);
             record.FirstByType.Clear();
-
-            if (user is IUse<TService> use)
-            {
-                use.Unbind(service);
-            }
         }
 
         /// <summary>

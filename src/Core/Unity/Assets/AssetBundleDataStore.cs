@@ -7,9 +7,10 @@ namespace Carbon.Core.Unity
     /// <summary>
     /// The bundle manifest: what each bundle holds and which bundles it depends on, read from
     /// bundles_manifest.json in the manifest folder. The file is a JSON array with one object per
-    /// bundle:
+    /// bundle, its paths relative to the player's data folder:
     /// [ { "BundlePath": "Bundles/props", "AssetPaths": [ "Assets/Props/Crate.prefab" ],
     ///     "ScenePaths": [], "DirectDependencies": [ "Bundles/shared" ] } ]
+    /// A player without a manifest file has no bundles.
     /// </summary>
     public sealed class AssetBundleDataStore
     {
@@ -38,9 +39,13 @@ namespace Carbon.Core.Unity
         public void Initialize()
         {
             var manifestPath = Path.Combine(AssetBundleManager.kAssetBundleManifestFolder, AssetBundleManager.kBundleManifestFileName);
-            var nodes = JsonSerializer.Deserialize<List<BundleNode>>(File.ReadAllText(manifestPath));
-
             mBundleNodes.Clear();
+            if (!File.Exists(manifestPath))
+            {
+                return;
+            }
+
+            var nodes = JsonSerializer.Deserialize<List<BundleNode>>(File.ReadAllText(manifestPath));
             foreach (var node in nodes)
             {
                 mBundleNodes[node.BundlePath] = node;

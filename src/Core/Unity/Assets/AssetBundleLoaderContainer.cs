@@ -39,6 +39,14 @@ namespace Carbon.Core.Unity
         public bool IsLoading => mState == BundleLoadState.Loading;
 
         // --- Methods ---
+        /// <summary>
+        /// The file a bundle path names: bundle paths are relative to the player's data folder.
+        /// </summary>
+        public static string BundleFilePath(string assetBundlePath)
+        {
+            return System.IO.Path.Combine(Application.dataPath, assetBundlePath);
+        }
+
         internal AssetBundleLoaderContainer(AssetBundleManager bundleManager, string assetBundlePath, AssetBundleTicket ticket)
         {
             mBundleManager = bundleManager;
@@ -67,7 +75,7 @@ namespace Carbon.Core.Unity
             }
 
             mState = BundleLoadState.Loading;
-            var bundle = AssetBundle.LoadFromFile(mAssetBundlePath);
+            var bundle = AssetBundle.LoadFromFile(BundleFilePath(mAssetBundlePath));
             OnLoadCompleted(bundle);
             return bundle != null;
         }
@@ -86,7 +94,7 @@ namespace Carbon.Core.Unity
                 return;
             }
 
-            var request = AssetBundle.LoadFromFileAsync(mAssetBundlePath);
+            var request = AssetBundle.LoadFromFileAsync(BundleFilePath(mAssetBundlePath));
             request.completed += operation => OnLoadCompleted(request.assetBundle);
         }
 
@@ -114,11 +122,15 @@ namespace Carbon.Core.Unity
         {
             if (bundle == null)
             {
-                // A failed load cancels the ticket's promise, so its Catch handlers hear of it.
+                // A failed load cancels the ticket's load (its Catch handlers hear of it and the
+                // ticket goes back to Idle), unless the ticket got its bundle some other way.
                 Debug.LogError($"Failed to load asset bundle [{mAssetBundlePath}]");
                 mState = BundleLoadState.Idle;
                 mPromise.Cancel();
-                mCachedTicket.LoadPromise.Cancel();
+                if (mCachedTicket.State != BundleLoadState.Loaded)
+                {
+                    mCachedTicket.OnBundleCancelLoad();
+                }
                 return;
             }
 

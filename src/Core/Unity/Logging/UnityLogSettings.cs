@@ -9,9 +9,9 @@ namespace Carbon.Core.Unity
     public class UnityLogSettings
     {
         /// <summary>
-        /// Carbon log messages are also written to the engine's logger.
+        /// Carbon log messages are also written to the engine's logger (on by default).
         /// </summary>
-        public bool TeeCarbonToNative;
+        public bool TeeCarbonToNative = true;
 
         /// <summary>
         /// Engine log messages are sent to Carbon's log as debug messages (exceptions as errors).

@@ -10,12 +10,15 @@ namespace Carbon.Core.Unity
     public interface IPoolAwareScript
     {
         /// <summary>
-        /// The pool's instance parent, copied in by the pool when the instance is spawned.
+        /// The pool's instance parent (its prefab's transform), copied in by the pool when the
+        /// instance is spawned.
         /// </summary>
         Transform InstanceParent { get; set; }
 
         /// <summary>
-        /// The prefab this instance was made from: the key of its pool in the spawn pool manager.
+        /// The prefab this instance was made from (the key of its pool in the spawn pool manager),
+        /// or the script itself when no pool made it, as on the prefab. The spawn pool manager
+        /// reads it on the first pool-aware script above a despawned instance.
         /// </summary>
         Object AuthoredPrefab { get; }
 
@@ -40,7 +43,8 @@ namespace Carbon.Core.Unity
         void OnDisableStage();
 
         /// <summary>
-        /// The instance was made; fromPool is the pool that made it, or null.
+        /// The instance was made; fromPool is the pool that made it (the pool calls this when it
+        /// clones the prefab), or null.
         /// </summary>
         void OnInstantiated(PrefabPoolBase fromPool);
 
