@@ -79,11 +79,6 @@ namespace UnityEngine
             return request;
         }
 
-        public string[] GetAllAssetNames()
-        {
-            return mAssetNames.ToArray();
-        }
-
         public Object LoadAsset(string name)
         {
             return LoadAsset(name, typeof(Object));

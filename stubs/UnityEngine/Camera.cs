@@ -42,17 +42,7 @@ namespace UnityEngine
         public Vector2 sensorSize { get; set; } = new Vector2(36f, 24f);
 
         // In millimetres; tied to fieldOfView through the sensor height.
-        public float focalLength
-        {
-            get { return sensorSize.y * 0.5f / (float)Math.Tan(fieldOfView * 0.5f * Math.PI / 180.0); }
-            set { fieldOfView = (float)(2.0 * Math.Atan(sensorSize.y * 0.5f / value) * 180.0 / Math.PI); }
-        }
-
-        // OpenGL-style perspective from fieldOfView, aspect and the clip planes.
-        public Matrix4x4 projectionMatrix => Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
-
-        // World to view space, where the camera looks down -Z (scale is ignored).
-        public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
+        public float focalLength => sensorSize.y * 0.5f / (float)Math.Tan(fieldOfView * 0.5f * Math.PI / 180.0);
 
         // x and y as fractions of the camera's viewport (0..1 across its view at that depth), z the
         // distance in front of the camera along its forward axis.

@@ -11,12 +11,6 @@ namespace UnityEngine
 
         public Transform transform => mGameObject.transform;
 
-        public string tag
-        {
-            get { return mGameObject.tag; }
-            set { mGameObject.tag = value; }
-        }
-
         public bool CompareTag(string tag)
         {
             return mGameObject.CompareTag(tag);

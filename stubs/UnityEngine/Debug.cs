@@ -29,8 +29,6 @@ namespace UnityEngine
 
         LogType filterLogType { get; set; }
 
-        bool IsLogTypeAllowed(LogType logType);
-
         void Log(LogType logType, object message);
 
         void LogFormat(LogType logType, string format, params object[] args);

@@ -31,8 +31,6 @@ namespace UnityEngine
         /// </summary>
         public Vector2 mousePosition { get; set; }
 
-        public int button { get; set; }
-
         public KeyCode keyCode { get; set; }
 
         public char character { get; set; }

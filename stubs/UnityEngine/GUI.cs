@@ -157,33 +157,18 @@ namespace UnityEngine
         public static void DragWindow(Rect position)
         {
             var e = GUIUtility.StandInCurrentEvent();
-            int id = GUIUtility.StandInNextControlId();
-            switch (e.type)
+            var window = new Rect(0f, 0f, sWindowRect.width, sWindowRect.height);
+            StandInDrag(e, position.Contains(e.mousePosition) && window.Contains(e.mousePosition), down =>
             {
-                case EventType.MouseDown:
-                    var window = new Rect(0f, 0f, sWindowRect.width, sWindowRect.height);
-                    if (position.Contains(e.mousePosition) && window.Contains(e.mousePosition))
-                    {
-                        GUIUtility.sHotControl = id;
-                        sDragGrab = e.mousePosition;
-                        e.Use();
-                    }
-                    break;
-                case EventType.MouseDrag:
-                    if (GUIUtility.sHotControl == id)
-                    {
-                        sWindowRect.position += e.mousePosition - sDragGrab;
-                        e.Use();
-                    }
-                    break;
-                case EventType.MouseUp:
-                    if (GUIUtility.sHotControl == id)
-                    {
-                        GUIUtility.sHotControl = 0;
-                        e.Use();
-                    }
-                    break;
-            }
+                if (down)
+                {
+                    sDragGrab = e.mousePosition;
+                }
+                else
+                {
+                    sWindowRect.position += e.mousePosition - sDragGrab;
+                }
+            });
         }
 
         internal static void StandInLabel(Rect position, string text)
@@ -251,21 +236,37 @@ namespace UnityEngine
         internal static float StandInHorizontalSlider(Rect position, float value, float leftValue, float rightValue)
         {
             var e = GUIUtility.StandInCurrentEvent();
+            StandInDrag(e, position.Contains(e.mousePosition), down =>
+            {
+                float t = Mathf.Clamp01((e.mousePosition.x - position.x) / position.width);
+                value = leftValue + t * (rightValue - leftValue);
+            });
+            StandInRecord("HorizontalSlider", position, null, value);
+            return value;
+        }
+
+        /// <summary>
+        /// A dragged control (it takes the next control id): a MouseDown that hits takes the mouse
+        /// and calls move(true), a MouseDrag while the control holds the mouse calls move(false),
+        /// the MouseUp after them lets go; each of these is used.
+        /// </summary>
+        static void StandInDrag(Event e, bool hit, System.Action<bool> move)
+        {
             int id = GUIUtility.StandInNextControlId();
             switch (e.type)
             {
                 case EventType.MouseDown:
-                    if (position.Contains(e.mousePosition))
+                    if (hit)
                     {
                         GUIUtility.sHotControl = id;
-                        value = SliderValueAt(position, e.mousePosition.x, leftValue, rightValue);
+                        move(true);
                         e.Use();
                     }
                     break;
                 case EventType.MouseDrag:
                     if (GUIUtility.sHotControl == id)
                     {
-                        value = SliderValueAt(position, e.mousePosition.x, leftValue, rightValue);
+                        move(false);
                         e.Use();
                     }
                     break;
@@ -277,14 +278,6 @@ namespace UnityEngine
                     }
                     break;
             }
-            StandInRecord("HorizontalSlider", position, null, value);
-            return value;
-        }
-
-        static float SliderValueAt(Rect position, float mouseX, float leftValue, float rightValue)
-        {
-            float t = Mathf.Clamp01((mouseX - position.x) / position.width);
-            return leftValue + t * (rightValue - leftValue);
         }
 
         /// <summary>

@@ -24,11 +24,6 @@ namespace UnityEngine
             };
         }
 
-        public static Plane[] CalculateFrustumPlanes(Camera camera)
-        {
-            return CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix);
-        }
-
         private static Plane ToPlane(Vector4 p)
         {
             Vector3 n = new Vector3(p.x, p.y, p.z);

@@ -12,16 +12,7 @@ namespace UnityEngine
 
         private int mMask;
 
-        public int value
-        {
-            get { return mMask; }
-            set { mMask = value; }
-        }
-
-        public static implicit operator int(LayerMask mask)
-        {
-            return mask.mMask;
-        }
+        public int value => mMask;
 
         public static implicit operator LayerMask(int intVal)
         {

@@ -31,19 +31,9 @@ namespace UnityEngine
             return Coroutine.StandInStart(this, routine);
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            Coroutine.StandInStop(this, c => c == routine);
-        }
-
         public void StopCoroutine(IEnumerator routine)
         {
             Coroutine.StandInStop(this, c => c.mRoutine == routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            Coroutine.StandInStop(this, c => true);
         }
 
         // Awake the first time the object is active; OnEnable/OnDisable as the script becomes

@@ -11,7 +11,6 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags
     {
-        None = 0,
         HideInInspector = 2,
         HideAndDontSave = 61
     }
@@ -187,28 +186,18 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Clone(original, null, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Clone(original, parent, false, Vector3.zero, Quaternion.identity);
+            return (T)Clone(original, false, Vector3.zero, Quaternion.identity);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            return (T)Clone(original, null, true, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Clone(original, parent, true, position, rotation);
+            return (T)Clone(original, true, position, rotation);
         }
 
         // A GameObject (or a component's GameObject) is cloned with its whole hierarchy; the clone
         // is woken (Awake, OnEnable) only once every field is copied and it is in place. Other
         // objects are copied field by field.
-        private static Object Clone(Object original, Transform parent, bool worldPose, Vector3 position, Quaternion rotation)
+        private static Object Clone(Object original, bool worldPose, Vector3 position, Quaternion rotation)
         {
             if (original == null)
             {
@@ -236,10 +225,6 @@ namespace UnityEngine
                 }
             }
 
-            if (parent != null)
-            {
-                root.transform.SetParent(parent, false);
-            }
             if (worldPose)
             {
                 root.transform.position = position;

@@ -8,12 +8,6 @@ namespace UnityEngine
         private Vector3 m_Normal;
         private float m_Distance;
 
-        public Plane(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = Vector3.Normalize(inNormal);
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
         public Plane(Vector3 inNormal, float d)
         {
             m_Normal = Vector3.Normalize(inNormal);
@@ -29,12 +23,9 @@ namespace UnityEngine
         }
 
         public Vector3 normal => m_Normal;
-        public float distance => m_Distance;
 
         // Signed distance: positive on the side the normal points to.
         public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
-
-        public bool GetSide(Vector3 point) => GetDistanceToPoint(point) > 0f;
 
         public bool Equals(Plane other) => m_Normal.Equals(other.m_Normal) && m_Distance.Equals(other.m_Distance);
         public override bool Equals(object obj) => obj is Plane other && Equals(other);

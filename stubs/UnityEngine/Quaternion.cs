@@ -42,10 +42,6 @@ namespace UnityEngine
 
         public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
-        // Unity treats two rotations as equal when their dot product is within 1e-6 of 1.
-        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 1f - kEpsilon;
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-
         public static Quaternion Inverse(Quaternion q)
         {
             float sqr = Dot(q, q);

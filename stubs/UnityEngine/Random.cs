@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine (not Unity's code): Random, backed by System.Random.
-using System;
-
 namespace UnityEngine
 {
     public static class Random

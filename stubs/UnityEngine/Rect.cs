@@ -19,17 +19,9 @@ namespace UnityEngine
             m_Height = height;
         }
 
-        public Rect(Vector2 position, Vector2 size)
-        {
-            m_XMin = position.x;
-            m_YMin = position.y;
-            m_Width = size.x;
-            m_Height = size.y;
-        }
-
-        public float x { get => m_XMin; set => m_XMin = value; }
-        public float y { get => m_YMin; set => m_YMin = value; }
-        public float width { get => m_Width; set => m_Width = value; }
+        public float x => m_XMin;
+        public float y => m_YMin;
+        public float width => m_Width;
         public float height { get => m_Height; set => m_Height = value; }
 
         public Vector2 position
@@ -42,60 +34,11 @@ namespace UnityEngine
             }
         }
 
-        public Vector2 size
-        {
-            get => new Vector2(m_Width, m_Height);
-            set
-            {
-                m_Width = value.x;
-                m_Height = value.y;
-            }
-        }
-
-        public Vector2 center
-        {
-            get => new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f);
-            set
-            {
-                m_XMin = value.x - m_Width / 2f;
-                m_YMin = value.y - m_Height / 2f;
-            }
-        }
-
-        // Setting a min edge keeps the opposite edge where it is.
-        public float xMin
-        {
-            get => m_XMin;
-            set
-            {
-                float oldXMax = xMax;
-                m_XMin = value;
-                m_Width = oldXMax - m_XMin;
-            }
-        }
-
-        public float yMin
-        {
-            get => m_YMin;
-            set
-            {
-                float oldYMax = yMax;
-                m_YMin = value;
-                m_Height = oldYMax - m_YMin;
-            }
-        }
-
-        public float xMax
-        {
-            get => m_Width + m_XMin;
-            set => m_Width = value - m_XMin;
-        }
-
-        public float yMax
-        {
-            get => m_Height + m_YMin;
-            set => m_Height = value - m_YMin;
-        }
+        public Vector2 center => new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f);
+        public float xMin => m_XMin;
+        public float yMin => m_YMin;
+        public float xMax => m_Width + m_XMin;
+        public float yMax => m_Height + m_YMin;
 
         // Min edges inclusive, max edges exclusive.
         public bool Contains(Vector2 point)
@@ -103,14 +46,7 @@ namespace UnityEngine
             return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
         }
 
-        public static bool operator ==(Rect lhs, Rect rhs)
-        {
-            return lhs.x == rhs.x && lhs.y == rhs.y && lhs.width == rhs.width && lhs.height == rhs.height;
-        }
-
-        public static bool operator !=(Rect lhs, Rect rhs) => !(lhs == rhs);
-
-        public bool Equals(Rect other) => this == other;
+        public bool Equals(Rect other) => x == other.x && y == other.y && width == other.width && height == other.height;
         public override bool Equals(object obj) => obj is Rect other && Equals(other);
         public override int GetHashCode() => HashCode.Combine(m_XMin, m_YMin, m_Width, m_Height);
 

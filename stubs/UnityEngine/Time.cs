@@ -4,15 +4,12 @@ namespace UnityEngine
     public static class Time
     {
         private static double sTime;
-        private static double sUnscaledTime;
         private static double sRealtime;
 
         // Scaled seconds since the start, at the beginning of this frame.
         public static float time => (float)sTime;
 
         public static float deltaTime { get; private set; }
-
-        public static float unscaledTime => (float)sUnscaledTime;
 
         public static float unscaledDeltaTime { get; private set; }
 
@@ -29,14 +26,12 @@ namespace UnityEngine
             unscaledDeltaTime = step;
             deltaTime = step * timeScale;
             sTime += deltaTime;
-            sUnscaledTime += step;
             sRealtime += step;
         }
 
         internal static void StandInReset()
         {
             sTime = 0;
-            sUnscaledTime = 0;
             sRealtime = 0;
             deltaTime = 0f;
             unscaledDeltaTime = 0f;

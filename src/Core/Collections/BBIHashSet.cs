@@ -68,15 +68,11 @@ namespace Carbon.Core.Collections
         /// </summary>
         public bool TryPop(out T item)
         {
-            int last = mItems.Count - 1;
-            if (last < 0)
+            if (!mItems.TryTakeLast(out item))
             {
-                item = default(T);
                 return false;
             }
 
-            item = mItems[last];
-            mItems.RemoveAt(last);
             mIndices.Remove(item);
             return true;
         }

@@ -116,14 +116,8 @@ namespace Carbon.Core
         /// </summary>
         public void CancelPendingResolve()
         {
-            if (mState != State.Pending)
-            {
-                return;
-            }
-
-            mState = State.Cancelled;
-            mContinuations = null;
-            mCatchHandlers = null;
+            mCatchHandlers?.Clear();
+            Cancel(null);
         }
 
         private void Cancel(string message)

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 
 namespace Carbon.Core
 {
@@ -25,15 +24,6 @@ namespace Carbon.Core
         public static bool EqualsIgnoreCaseN(this string value, string other)
         {
             return string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
-        }
-
-        /// <summary>
-        /// The path without its last extension (the dot included); a path without one comes back
-        /// unchanged.
-        /// </summary>
-        public static string RemovedExtension(this string path)
-        {
-            return Path.ChangeExtension(path, null);
         }
     }
 }

@@ -6,7 +6,7 @@ namespace Carbon.Core.Numerics.Q64
     /// Fixed-point scalar: a 64-bit signed integer holding the value times 2^32 (32 integer bits,
     /// 32 fractional bits). The default value is zero.
     /// </summary>
-    public readonly struct Real : IEquatable<Real>
+    public readonly struct Real
     {
         // --- Constants ---
         internal const int kFractionalBits = 32;
@@ -75,13 +75,6 @@ namespace Carbon.Core.Numerics.Q64
         public static bool operator !=(Real a, Real b) => a.mRaw != b.mRaw;
         public static bool operator <(Real a, Real b) => a.mRaw < b.mRaw;
         public static bool operator >(Real a, Real b) => a.mRaw > b.mRaw;
-        public static bool operator <=(Real a, Real b) => a.mRaw <= b.mRaw;
-        public static bool operator >=(Real a, Real b) => a.mRaw >= b.mRaw;
-
-        public bool Equals(Real other)
-        {
-            return mRaw == other.mRaw;
-        }
 
         public override bool Equals(object obj)
         {

@@ -39,10 +39,5 @@ namespace Carbon.Core.Numerics.Q64
         {
             return new Vector2(-y, x);
         }
-
-        public override string ToString()
-        {
-            return $"({x}, {y})";
-        }
     }
 }

@@ -5,7 +5,7 @@ namespace Carbon.Core.Numerics.Q64
     /// <summary>
     /// Fixed-point 3D vector.
     /// </summary>
-    public readonly struct Vector3 : IEquatable<Vector3>
+    public readonly struct Vector3
     {
         // --- Fields ---
         public readonly Real x;
@@ -77,11 +77,6 @@ namespace Carbon.Core.Numerics.Q64
             return new Vector2(v.x, v.z);
         }
 
-        public bool Equals(Vector3 other)
-        {
-            return this == other;
-        }
-
         public override bool Equals(object obj)
         {
             return obj is Vector3 other && this == other;
@@ -90,11 +85,6 @@ namespace Carbon.Core.Numerics.Q64
         public override int GetHashCode()
         {
             return HashCode.Combine(x, y, z);
-        }
-
-        public override string ToString()
-        {
-            return $"({x}, {y}, {z})";
         }
     }
 }

@@ -26,11 +26,6 @@ namespace UnityEngine
         public int count { get; }
         public int stride { get; }
 
-        public bool IsValid()
-        {
-            return mData != null;
-        }
-
         // Copies the array's bytes to the start of the buffer.
         public void SetData(Array data)
         {
@@ -39,21 +34,6 @@ namespace UnityEngine
             try
             {
                 Marshal.Copy(handle.AddrOfPinnedObject(), mData, 0, bytes);
-            }
-            finally
-            {
-                handle.Free();
-            }
-        }
-
-        // Fills the array from the start of the buffer.
-        public void GetData(Array data)
-        {
-            int bytes = ByteSize(data);
-            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-            try
-            {
-                Marshal.Copy(mData, 0, handle.AddrOfPinnedObject(), bytes);
             }
             finally
             {

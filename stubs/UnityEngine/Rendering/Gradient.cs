@@ -3,9 +3,6 @@ namespace UnityEngine
 {
     public enum GradientMode
     {
-        Blend = 0,
-        Fixed = 1,
-        PerceptualBlend = 2
     }
 
     public struct GradientColorKey

@@ -18,7 +18,7 @@ namespace UnityEngine
         }
 
         // pass -1 means all passes of the material.
-        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1)
+        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass)
         {
             if (mat == null)
             {

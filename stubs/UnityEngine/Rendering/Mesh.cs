@@ -34,29 +34,24 @@ namespace UnityEngine
         public Vector3[] normals
         {
             get { return (Vector3[])mNormals.Clone(); }
-            set
-            {
-                if (value.Length != 0 && value.Length != mVertices.Length)
-                {
-                    Debug.LogError("Mesh.normals is out of bounds. The supplied array needs to be the same size as the Mesh.vertices array.");
-                    return;
-                }
-                mNormals = (Vector3[])value.Clone();
-            }
+            set { mNormals = SetChannel("normals", mNormals, value); }
         }
 
         public Vector2[] uv
         {
             get { return (Vector2[])mUV.Clone(); }
-            set
+            set { mUV = SetChannel("uv", mUV, value); }
+        }
+
+        // A channel must be empty or as long as the vertices; otherwise the old one is kept.
+        private T[] SetChannel<T>(string channel, T[] old, T[] value)
+        {
+            if (value.Length != 0 && value.Length != mVertices.Length)
             {
-                if (value.Length != 0 && value.Length != mVertices.Length)
-                {
-                    Debug.LogError("Mesh.uv is out of bounds. The supplied array needs to be the same size as the Mesh.vertices array.");
-                    return;
-                }
-                mUV = (Vector2[])value.Clone();
+                Debug.LogError("Mesh." + channel + " is out of bounds. The supplied array needs to be the same size as the Mesh.vertices array.");
+                return old;
             }
+            return (T[])value.Clone();
         }
 
         // Rejected (with an error logged, the old triangles kept) when the count is not a multiple

@@ -12,9 +12,7 @@ namespace UnityEngine
 
     public enum ParticleSystemScalingMode
     {
-        Hierarchy = 0,
-        Local = 1,
-        Shape = 2
+        Local = 1
     }
 
     public sealed class ParticleSystem : Component
@@ -32,31 +30,17 @@ namespace UnityEngine
         public EmissionModule emission => new EmissionModule(this);
         public ShapeModule shape => new ShapeModule(this);
 
-        public bool isPlaying { get; private set; }
-
-        // Playback position in seconds; Simulate sets it.
-        public float time { get; private set; }
-
-        public void Play()
-        {
-            isPlaying = true;
-        }
-
+        // The stand-in holds no particles, so there is nothing to stop, remove or advance.
         public void Stop()
         {
-            isPlaying = false;
         }
 
         public void Clear()
         {
-            // The stand-in holds no particles, so there is nothing to remove.
         }
 
-        // Restarts the system, advances it by t and leaves it paused, as Unity's default does.
         public void Simulate(float t)
         {
-            time = t;
-            isPlaying = false;
         }
 
         public struct MainModule
@@ -68,29 +52,10 @@ namespace UnityEngine
                 mSystem = system;
             }
 
-            public MinMaxCurve startSize
-            {
-                get { return mSystem.mStartSize; }
-                set { mSystem.mStartSize = value; }
-            }
-
-            public MinMaxGradient startColor
-            {
-                get { return mSystem.mStartColor; }
-                set { mSystem.mStartColor = value; }
-            }
-
-            public ParticleSystemScalingMode scalingMode
-            {
-                get { return mSystem.mScalingMode; }
-                set { mSystem.mScalingMode = value; }
-            }
-
-            public float simulationSpeed
-            {
-                get { return mSystem.mSimulationSpeed; }
-                set { mSystem.mSimulationSpeed = value; }
-            }
+            public MinMaxCurve startSize { get => mSystem.mStartSize; set => mSystem.mStartSize = value; }
+            public MinMaxGradient startColor { get => mSystem.mStartColor; set => mSystem.mStartColor = value; }
+            public ParticleSystemScalingMode scalingMode => mSystem.mScalingMode;
+            public float simulationSpeed { get => mSystem.mSimulationSpeed; set => mSystem.mSimulationSpeed = value; }
         }
 
         public struct EmissionModule
@@ -102,11 +67,7 @@ namespace UnityEngine
                 mSystem = system;
             }
 
-            public bool enabled
-            {
-                get { return mSystem.mEmissionEnabled; }
-                set { mSystem.mEmissionEnabled = value; }
-            }
+            public bool enabled { get => mSystem.mEmissionEnabled; set => mSystem.mEmissionEnabled = value; }
         }
 
         public struct ShapeModule
@@ -118,11 +79,7 @@ namespace UnityEngine
                 mSystem = system;
             }
 
-            public Vector3 scale
-            {
-                get { return mSystem.mShapeScale; }
-                set { mSystem.mShapeScale = value; }
-            }
+            public Vector3 scale { get => mSystem.mShapeScale; set => mSystem.mShapeScale = value; }
         }
 
         public struct MinMaxCurve
@@ -149,17 +106,8 @@ namespace UnityEngine
             public Gradient gradientMax { get; set; }
 
             // As in Unity, the single colour and single gradient are the max slots.
-            public Color color
-            {
-                get { return colorMax; }
-                set { colorMax = value; }
-            }
-
-            public Gradient gradient
-            {
-                get { return gradientMax; }
-                set { gradientMax = value; }
-            }
+            public Color color { get => colorMax; set => colorMax = value; }
+            public Gradient gradient { get => gradientMax; set => gradientMax = value; }
         }
     }
 }

@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public enum FogMode
     {
-        Linear = 1,
-        Exponential = 2,
         ExponentialSquared = 3
     }
 
@@ -71,9 +69,7 @@ namespace UnityEngine.Rendering
     public enum AmbientMode
     {
         Skybox = 0,
-        Trilight = 1,
-        Flat = 3,
-        Custom = 4
+        Trilight = 1
     }
 
     public enum DefaultReflectionMode

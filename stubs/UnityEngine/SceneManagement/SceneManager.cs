@@ -7,8 +7,7 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode
     {
-        Single = 0,
-        Additive = 1
+        Single = 0
     }
 
     public enum UnloadSceneOptions
@@ -28,8 +27,6 @@ namespace UnityEngine.SceneManagement
 
         public string name => SceneManager.StandInFind(mHandle)?.Name;
 
-        public bool isLoaded => SceneManager.StandInFind(mHandle) != null;
-
         public bool IsValid()
         {
             return SceneManager.StandInFind(mHandle) != null;
@@ -40,16 +37,6 @@ namespace UnityEngine.SceneManagement
         {
             var data = SceneManager.StandInFind(mHandle);
             return data != null ? data.Roots.ToArray() : new GameObject[0];
-        }
-
-        public static bool operator ==(Scene lhs, Scene rhs)
-        {
-            return lhs.mHandle == rhs.mHandle;
-        }
-
-        public static bool operator !=(Scene lhs, Scene rhs)
-        {
-            return lhs.mHandle != rhs.mHandle;
         }
 
         public override bool Equals(object other)
@@ -107,23 +94,20 @@ namespace UnityEngine.SceneManagement
 
         // Single mode: when the load completes, every other scene (not the DontDestroyOnLoad one)
         // is unloaded with its objects and the new, empty scene becomes active.
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
+        public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             return new AsyncOperation(() =>
             {
                 int handle = AddScene(sceneName);
-                if (mode == LoadSceneMode.Single)
+                foreach (var other in new List<int>(sScenes.Keys))
                 {
-                    foreach (var other in new List<int>(sScenes.Keys))
+                    if (other != handle && other != sDontDestroyOnLoadHandle)
                     {
-                        if (other != handle && other != sDontDestroyOnLoadHandle)
-                        {
-                            RemoveScene(other);
-                        }
+                        RemoveScene(other);
                     }
-                    sActiveHandle = handle;
                 }
-                sceneLoaded?.Invoke(new Scene(handle), mode);
+                sActiveHandle = handle;
+                sceneLoaded?.Invoke(new Scene(handle), LoadSceneMode.Single);
             });
         }
 

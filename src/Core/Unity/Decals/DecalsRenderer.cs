@@ -1,3 +1,4 @@
+// A plain stand-in for the project's decal renderer (which draws decals on the GPU and is not rebuilt here): it keeps what is registered.
 using System.Collections.Generic;
 using UnityEngine;
 
