@@ -224,5 +224,24 @@ namespace Carbon.Core.Unity.Tests
             Assert.False(EditorDragAndDropService.IsDragging);
             EditorTooltipService.CurrentTooltip = null;
         }
+
+        [Fact]
+        public void EditorHooksPairContentAndRaisePlayModeHandlers()
+        {
+            StandInPlayer.Reset();
+            var images = new[] { new Texture2D(4, 4), new Texture2D(8, 8) };
+            var content = EditorToolHelper.GenerateContentArray(images, new[] { 3, 7 });
+            Assert.Equal(new[] { "3", "7" }, content.Select(c => c.tooltip));
+            Assert.Same(images[1], content[1].image);
+            Assert.Null(EditorToolHelper.GenerateContentArray(images, new[] { "only one" }));
+
+            var heard = "";
+            UnityEditorHelper.PlayModeStateChangeHandler handler = (playing, paused) => heard += playing + "/" + paused + ";";
+            UnityEditorHelper.AddPlaymodeStateChangeHandler(handler);
+            UnityEditorHelper.OnPlayModeStateChange(true, false);
+            UnityEditorHelper.RemovePlaymodeStateChangeHandler(handler);
+            UnityEditorHelper.OnPlayModeStateChange(false, true);
+            Assert.Equal("True/False;", heard);
+        }
     }
 }
