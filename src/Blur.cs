@@ -22,6 +22,7 @@ namespace Carbon.Core.Unity
         /// <summary>
         /// The blur material is made from the given blur shader.
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public Blur(Shader shader)
         {
             mShader = shader;

@@ -850,9 +850,10 @@ namespace Carbon.Core.Unity
         /// <summary>
         /// The pool's instance parent, set by the pool on each spawn.
         /// </summary>
-        Transform IPoolAwareScript.InstanceParent { get; set; }
+        Transform IPoolAwareScript.InstanceParent { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
 
-        UnityEngine.Object IPoolAwareScript.AuthoredPrefab { get { return mSpawnedFrom != null ? mSpawnedFrom.PrefabObject : this; } }
+        UnityEngine.Object IPoolAwareScript.AuthoredPrefab { [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return mSpawnedFrom != null ? mSpawnedFrom.PrefabObject : this; } }
 
         // The pool reports its instances through OnInstantiated; nothing more to do per spawn.
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -18,8 +18,8 @@ namespace Carbon.Core.Unity
         private PoolDespawnScheduler mDespawnScheduler;
 
         /// <summary>
-        /// The prefab's own transform: spawned instances are placed under it, so the spawn pool
-        /// manager finds their pool through the prefab's pool-aware script (its AuthoredPrefab).
+        /// The prefab's own transform: an instance placed under it is found by the spawn pool
+        /// manager through the prefab's pool-aware script (its AuthoredPrefab).
         /// </summary>
         public Transform InstanceParent = null;
         public readonly string PrefabName = null;

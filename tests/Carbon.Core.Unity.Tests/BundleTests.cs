@@ -110,6 +110,7 @@ namespace Carbon.Core.Unity.Tests
 
             manager.LoadBundleAsync(kFx, default).Then(bundle => loaded = bundle);
             Assert.True(manager.IsBundleLoading(kFx));
+            Assert.True(manager.IsLoadingAssets);
             StandInPlayer.RunFrame();
             Assert.True(loaded == null);
             StandInPlayer.RunFrame();

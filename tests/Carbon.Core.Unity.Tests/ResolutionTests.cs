@@ -68,10 +68,11 @@ namespace Carbon.Core.Unity.Tests
             Assert.Equal(new IntVector2(1600, 1200), settings.Resolution);
             Assert.Equal(new Rect(0f, 0.125f, 1f, 0.75f), camera.rect);
 
-            Screen.SetResolution(1920, 1080, true);
+            // Picking the configured resolution again, as the settings screen would, applies it.
+            ResolutionVar(settings).val = "1920 x 1080";
             StandInPlayer.RunFrames(5);
 
-            Assert.Equal(2, heard.Count);
+            Assert.Equal(new IntVector2(1920, 1080), heard[1]);
             Assert.Equal(new Rect(0f, 0f, 1f, 1f), camera.rect);
         }
 

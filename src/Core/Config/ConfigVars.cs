@@ -1,10 +1,9 @@
 using System;
-using System.Collections.Generic;
 
 namespace Carbon.Core
 {
     /// <summary>
-    /// A named setting held in memory: setting val to a different value raises OnChanged.
+    /// A named setting held in memory: setting val raises OnChanged.
     /// </summary>
     public abstract class ConfigVar<T>
     {
@@ -21,11 +20,6 @@ namespace Carbon.Core
             get => mValue;
             set
             {
-                if (EqualityComparer<T>.Default.Equals(mValue, value))
-                {
-                    return;
-                }
-
                 mValue = value;
                 OnChanged?.Invoke();
             }

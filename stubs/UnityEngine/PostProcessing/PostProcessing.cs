@@ -1,4 +1,4 @@
-// Stand-in for the Unity post-processing stack v1 package (not its code): the component and model base types, AntialiasingModel and ColorGradingModel.
+// Stand-in for the Unity engine (not Unity's code): the post-processing stack v1 package's component and model base types, AntialiasingModel and ColorGradingModel.
 using System;
 
 namespace UnityEngine.PostProcessing

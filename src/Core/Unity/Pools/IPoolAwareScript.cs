@@ -33,7 +33,8 @@ namespace Carbon.Core.Unity
         void OnInstanceCreated();
 
         /// <summary>
-        /// Called by the pool after the spawned instance is active.
+        /// Called by the pool right after the spawn; a new clone made while its prefab was switched
+        /// off is still inactive until the pool's next update.
         /// </summary>
         void OnPostActivationStage();
 
@@ -65,7 +66,7 @@ namespace Carbon.Core.Unity
     public interface IPoolAwareScriptWithArgs<T> : IPoolAwareScript
     {
         /// <summary>
-        /// Called by the pool after the instance spawned with args is active.
+        /// Called by the pool right after the spawn with args, as OnPostActivationStage().
         /// </summary>
         void OnPostActivationStage(T args);
 
