@@ -43,17 +43,9 @@ namespace Carbon.Core.Unity
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public DecalConfigurationParameters(Texture2D diffuseMap, Texture2D bumpmap, Texture2D surfaceMap, Color tint,
 			Vector2 tiling, float emissionStrength, float specPassThru, bool drawOverSetDressing, bool useNormalsOnly)
+			: this(diffuseMap, 0, tint, tiling, bumpmap, surfaceMap, specPassThru, drawOverSetDressing, useNormalsOnly)
 		{
-			DiffuseMap = diffuseMap;
-			SortOrder = 0;
-			Tint = tint;
-			Tiling = tiling;
-			Bumpmap = bumpmap;
-			SurfaceMap = surfaceMap;
 			EmissionStrength = emissionStrength;
-			SpecularPassThru = specPassThru;
-			DrawOverSetDressing = drawOverSetDressing;
-			UseNormalsOnly = useNormalsOnly;
 		}
 
 		/// <summary>
