@@ -234,8 +234,8 @@ namespace Carbon.Core.Unity {
         /// Unloads the given bundle.
         /// </summary>
         public void UnloadBundle(AssetBundle bundle, bool unloadAllLoadedObjects) {
-            // Looks the ticket up by AssetBundle.name, so this only works when the bundle's name
-            // matches its registered path.
+            // Looks the ticket up by AssetBundle.name, the name the bundle was built under, which
+            // is its registered path.
             this.mAllAssetBundles[bundle.name].Unload(unloadAllLoadedObjects);
         }
 

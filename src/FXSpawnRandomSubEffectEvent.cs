@@ -136,9 +136,9 @@ namespace Carbon.Core.Unity
 
             // clean up components. they should have already been automatically despawned. this is here to protect against
             // bad attaches, or really odd code error
-            foreach (FXElement.FXSpecializationContainer t1 in RootFXElement.Specializations)
+            foreach (FXElement t1 in mSpawnedSubFX)
             {
-                if (t1.Emitter.IsDestroyed())
+                if (t1.IsDestroyed())
                 {
                     if (Application.isPlaying) Debug.LogWarning("tried to clear out subcontainer for destroyed emitter.");
                     continue;
@@ -147,10 +147,10 @@ namespace Carbon.Core.Unity
                 switch (onDespawn)
                 {
                     case FXElement.ParentDespawnType.Ungroup:
-                        t1.Emitter.transform.parent = null;
+                        t1.transform.parent = null;
                         break;
                     case FXElement.ParentDespawnType.Despawn:
-                        SpawnPoolManager.Despawn(t1.Emitter.gameObject); // either kill it, or just return it to the pool
+                        SpawnPoolManager.Despawn(t1.gameObject); // either kill it, or just return it to the pool
                         break;
                 }
             }

@@ -19,9 +19,10 @@ namespace UnityEngine
         // The object made from each asset, so loading it again gives the same object.
         private readonly Dictionary<string, Object> mLoadedObjects = new Dictionary<string, Object>();
 
+        // Named as it was built: its path under the data folder, as the manifest lists it.
         private AssetBundle(string path)
         {
-            name = path;
+            name = Path.GetRelativePath(Application.dataPath, path).Replace('\\', '/');
             mFullPath = Path.GetFullPath(path);
             using (var archive = ZipFile.OpenRead(path))
             {

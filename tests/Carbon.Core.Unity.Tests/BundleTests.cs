@@ -194,6 +194,23 @@ namespace Carbon.Core.Unity.Tests
         }
 
         [Fact]
+        public void BundleUnloadsByTheBundleObjectTheManagerHandedOut()
+        {
+            var manager = BootWithBundles();
+            var props = manager.LoadBundleBlocking(kProps, default);
+            AssetBundle fx = null;
+            manager.LoadBundleAsync(kFx, default).Then(bundle => fx = bundle);
+            StandInPlayer.RunFrames(2);
+
+            manager.UnloadBundle(props, false);
+            manager.UnloadBundle(fx, false);
+            StandInPlayer.RunFrames(2);
+
+            Assert.False(manager.IsBundleLoaded(kProps));
+            Assert.False(manager.IsBundleLoaded(kFx));
+        }
+
+        [Fact]
         public void UnloadAllPreservesListedAssetsAndDropsLoadsInProgress()
         {
             var manager = BootWithBundles();

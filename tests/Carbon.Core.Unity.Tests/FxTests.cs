@@ -172,6 +172,23 @@ namespace Carbon.Core.Unity.Tests
         }
 
         [Fact]
+        public void RandomSubEffectDespawnLeavesTheRootsOwnEmitterUnderIt()
+        {
+            TestSupport.Boot();
+            var prefab = NewPrefab("Burst");
+            var emitterObject = new GameObject("Emitter");
+            emitterObject.transform.SetParent(prefab.transform);
+            prefab.Specializations = new[] { new FXElement.FXSpecializationContainer { Emitter = emitterObject.AddComponent<ParticleSystem>() } };
+            Set(prefab.gameObject.AddComponent<FXSpawnRandomSubEffectEvent>(), "m_RandomSubFX", new[] { NewPrefab("Ember") });
+
+            var fx = Pools.SpawnObjectWithArgs(prefab, Vector3.zero, Quaternion.identity, FXSpawnOptions.kDefault);
+            fx.Despawn();
+
+            Assert.Same(fx, Pools.SpawnObjectWithArgs(prefab, Vector3.zero, Quaternion.identity, FXSpawnOptions.kDefault));
+            Assert.Same(fx.transform, fx.Specializations[0].Emitter.transform.parent);
+        }
+
+        [Fact]
         public void ContextHookHandsTheInstanceToListenersAndIsReleasedOnceOnDespawn()
         {
             TestSupport.Boot();
