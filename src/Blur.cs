@@ -41,8 +41,8 @@ namespace Carbon.Core.Unity
             for (var i = 0; i < BlurIterations; i++)
             {
                 // Each pass widens the kernel. With DownsampleSteps 0 the divisor (1<<0)-1 is
-                // zero, so the float result is infinite or NaN.
-                this.mMaterial.SetFloat("_Size", BlurSize * ((i * 1.0f / ((1 << DownsampleSteps) - 1)) + 1.0f));
+                // zero, so it is taken as 1, as for one step.
+                this.mMaterial.SetFloat("_Size", BlurSize * ((i * 1.0f / Mathf.Max(1, (1 << DownsampleSteps) - 1)) + 1.0f));
 
                 // vertical blur it into the second buffer
                 Graphics.Blit(buffer, buffer2, this.mMaterial, ShaderPass.BlurVertical);

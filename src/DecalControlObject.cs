@@ -537,10 +537,9 @@ namespace Carbon.Core.Unity
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static DecalControlObject GetDecal(DecalConfigurationParameters configuration, DecalType decalType = DecalType.CubeDecal, Matrix4x4 localToWorld = default)
         {
-            // Sort order is always 0 on this path, and the default matrix is all zeros, not
-            // identity, which gives a bounding box of zero size.
+            // The default matrix is all zeros, not identity, which gives a bounding box of zero size.
             return GetDecal(configuration.DiffuseMap, localToWorld,
-                0, configuration.Tint, configuration.Tiling, configuration.Bumpmap, configuration.SurfaceMap,
+                configuration.SortOrder, configuration.Tint, configuration.Tiling, configuration.Bumpmap, configuration.SurfaceMap,
                 configuration.EmissionStrength, configuration.SpecularPassThru, configuration.DrawOverSetDressing, configuration.UseNormalsOnly, decalType);
         }
 

@@ -53,7 +53,8 @@ namespace Carbon.Core.Unity
 
             // Subdivision k keeps its top left, top right, bottom left and bottom right corners at
             // vertices 4k to 4k+3, the layout AddSideFaceTriangles expects. The first section writes
-            // the four corners of the first subdivision and the top pair of the second.
+            // the four corners of the first subdivision and the top pair of the second, then moves
+            // on to the second.
             SplineSubdivision currentSubdivision = subdivisions[0];
 
             // Initial Top Left Corner
@@ -90,6 +91,7 @@ namespace Carbon.Core.Unity
             normals[5] = Vector3.up;
             uvs[5] = new Vector2(1f, (float)subdivisions[1].ArcLength);
             sectionStart++;
+            currentSubdivision = subdivisions[1];
 
             // Each pass adds four vertices from sectionStart: the bottom pair of the current
             // subdivision, then the top pair of the next.
@@ -109,9 +111,9 @@ namespace Carbon.Core.Unity
                 sectionStart++;
 
                 // Bottom Left Corner
-                vertices[bottomLeftCornerIndex] = new Vector3(currentSubdivision.FlatLeftPoint.x, (float)nextSubdivision.Point.y - (float)kMeshHeight, currentSubdivision.FlatLeftPoint.y);
+                vertices[bottomLeftCornerIndex] = new Vector3(currentSubdivision.FlatLeftPoint.x, (float)currentSubdivision.Point.y - (float)kMeshHeight, currentSubdivision.FlatLeftPoint.y);
                 normals[bottomLeftCornerIndex] = Vector3.left;
-                uvs[bottomLeftCornerIndex] = new Vector2(0f, (float)nextSubdivision.ArcLength);
+                uvs[bottomLeftCornerIndex] = new Vector2(0f, (float)currentSubdivision.ArcLength);
                 sectionStart++;
 
                 // Top Right Corner
@@ -121,9 +123,9 @@ namespace Carbon.Core.Unity
                 sectionStart++;
 
                 // Bottom Right Corner
-                vertices[bottomRightCornerIndex] = new Vector3(currentSubdivision.FlatRightPoint.x, (float)nextSubdivision.Point.y - (float)kMeshHeight, currentSubdivision.FlatRightPoint.y);
+                vertices[bottomRightCornerIndex] = new Vector3(currentSubdivision.FlatRightPoint.x, (float)currentSubdivision.Point.y - (float)kMeshHeight, currentSubdivision.FlatRightPoint.y);
                 normals[bottomRightCornerIndex] = Vector3.right;
-                uvs[bottomRightCornerIndex] = new Vector2(1f, (float)nextSubdivision.ArcLength);
+                uvs[bottomRightCornerIndex] = new Vector2(1f, (float)currentSubdivision.ArcLength);
                 sectionStart++;
 
                 // Add the triangles
@@ -309,8 +311,8 @@ namespace Carbon.Core.Unity
 			Real adjustedWidth = width + curveHeight;
 
 			Q64.Vector2 flatUnitNormal = GetSplineFlatUnitNormal(spline, segmentIndex, currentT);
-			Q64.Vector3 localOrigin = spline.GetPointAt(segmentIndex, Real.Zero);
-			// The center is made relative to the start of its segment; the flat edge points then
+			Q64.Vector3 localOrigin = spline.GetPointAt(0, Real.Zero);
+			// The center is made relative to the start of the spline; the flat edge points then
 			// get the offset back through GetVerticalOffsetVector.
 			centerPoint -= localOrigin;
 

@@ -163,6 +163,53 @@ namespace Carbon.Core.Unity.Tests
         }
 
         [Fact]
+        public void EnclosingMeshBottomsSitUnderTheirOwnTopsOnARisingSpline()
+        {
+            StandInPlayer.Reset();
+            var spline = new CatmullRomSpline(new[] { P(0, -20, -10), P(0, 0, 0), P(0, 20, 10), P(0, 40, 20) });
+
+            Mesh mesh = SplineDecalUtilities.GenerateEnclosingMesh(spline, 2f, 0f, 0.2f, new Collection<SplineSubdivision>());
+
+            Vector3[] vertices = mesh.vertices;
+            Vector2[] uvs = mesh.uv;
+            for (int top = 0; top < vertices.Length; top += 4)
+            {
+                foreach (int bottom in new[] { top + 2, top + 3 })
+                {
+                    Assert.Equal(1f, vertices[top].y - vertices[bottom].y, 3);
+                    Assert.Equal(vertices[top].z, vertices[bottom].z, 3);
+                    Assert.Equal(uvs[top].y, uvs[bottom].y, 3);
+                }
+            }
+        }
+
+        [Fact]
+        public void EnclosingMeshOfSeveralSegmentsSpansTheWholeSpline()
+        {
+            StandInPlayer.Reset();
+            var spline = new CatmullRomSpline(Enumerable.Range(-1, 6).Select(i => P(0, 0, i * 10)));
+            var subdivisions = new Collection<SplineSubdivision>();
+
+            Vector3[] vertices = SplineDecalUtilities.GenerateEnclosingMesh(spline, 2f, 0f, 0.2f, subdivisions).vertices;
+
+            for (int k = 0; k < subdivisions.Count; k++)
+            {
+                Assert.Equal((float)subdivisions[k].ArcLength, vertices[k * 4].z, 2);
+            }
+            Assert.Equal(30f, vertices[vertices.Length - 4].z, 2);
+        }
+
+        [Fact]
+        public void DecalFromAConfigurationKeepsItsSortOrder()
+        {
+            StandInPlayer.Reset();
+            var decal = DecalControlObject.GetDecal(new DecalConfigurationParameters(sDiffuse, 7, Color.white, Vector2.one));
+
+            Assert.Equal(7, decal.SortOrder);
+            decal.Release();
+        }
+
+        [Fact]
         public void ShaderDataHasThreeBuffersPerSegmentOnlyUnderTheLimit()
         {
             StandInPlayer.Reset();

@@ -114,6 +114,11 @@ namespace Carbon.Core.Unity.Tests
             // The second iteration's kernel: 3 * (1 / ((1 << 1) - 1) + 1).
             Assert.Equal(6f, blits[3].Material.GetFloat("_Size"));
             Assert.Empty(RenderTexture.StandInHeldTemporaries);
+
+            // At 0 steps the kernel's divisor (1 << 0) - 1 is taken as 1, as for one step.
+            blur.DownsampleSteps = 0;
+            blur.PostProcess(source, destination);
+            Assert.Equal(6f, blits[3].Material.GetFloat("_Size"));
         }
 
         [Fact]
