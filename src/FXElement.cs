@@ -675,6 +675,7 @@ namespace Carbon.Core.Unity
         /// object other than this element is left under it (sub-effects despawned or destroyed),
         /// and despawns the element.
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private System.Collections.IEnumerator WaitUntilAllPooledObjectsAreReleased()
         {
             do

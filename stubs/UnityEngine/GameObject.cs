@@ -16,10 +16,6 @@ namespace UnityEngine
         internal int mSceneHandle;
         private bool mDestroying;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, SceneManager.StandInActiveHandle)
         {
         }

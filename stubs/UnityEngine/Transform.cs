@@ -84,21 +84,6 @@ namespace UnityEngine
             child.mParent = null;
         }
 
-        // Finds a child by name, or a descendant by a path such as "a/b"; inactive ones too.
-        public Transform Find(string n)
-        {
-            var current = this;
-            foreach (var part in n.Split('/'))
-            {
-                current = current.mChildren.Find(c => c.name == part);
-                if (current == null)
-                {
-                    return null;
-                }
-            }
-            return current;
-        }
-
         public Vector3 localPosition
         {
             get { return mLocalPosition; }

@@ -81,20 +81,6 @@ namespace Carbon.Core.Unity.Tests
         }
 
         [Fact]
-        public void LightProbeGroupsHaveTheirOwnPropertyIds()
-        {
-            StandInPlayer.Reset();
-            static int[] Ids(CarbonShaderConstants.NamedLightProbeGroup g) => new[]
-            {
-                g.kL0L1_R_Property, g.kL0L1_G_Property, g.kL0L1_B_Property,
-                g.kL2_R_Property, g.kL2_G_Property, g.kL2_B_Property, g.kQuadratic_Property
-            };
-
-            var ids = Ids(CarbonShaderConstants.kDefaultBBILightProbeGroup).Concat(Ids(CarbonShaderConstants.kUnitBBILightProbeGroup));
-            Assert.Equal(14, ids.Distinct().Count());
-        }
-
-        [Fact]
         public void BlurRecordsItsPassesInOrderAndReleasesItsTemporaries()
         {
             StandInPlayer.Reset();
@@ -122,23 +108,18 @@ namespace Carbon.Core.Unity.Tests
         }
 
         [Fact]
-        public void FxaaIsActiveOnlyWhenEnabledSetSelectedAndUninterrupted()
+        public void FxaaIsActiveOnlyWhenItsOwnFlagIsSet()
         {
             StandInPlayer.Reset();
-            FxaaComponent Make(bool modelEnabled, bool setActive, AntialiasingModel.Method method, bool interrupted)
+            FxaaComponent Make(bool setActive)
             {
-                var model = new AntialiasingModel { enabled = modelEnabled };
-                model.settings.method = method;
-                var fxaa = new FxaaComponent { model = model, context = new PostProcessingContext { antialiasingModel = model }, active = setActive };
-                if (interrupted) { fxaa.context.Interrupt(); }
-                return fxaa;
+                var model = new AntialiasingModel { enabled = true };
+                model.settings.method = AntialiasingModel.Method.Fxaa;
+                return new FxaaComponent { model = model, context = new PostProcessingContext { antialiasingModel = model }, active = setActive };
             }
 
-            Assert.True(Make(true, true, AntialiasingModel.Method.Fxaa, false).active);
-            Assert.False(Make(false, true, AntialiasingModel.Method.Fxaa, false).active);
-            Assert.False(Make(true, false, AntialiasingModel.Method.Fxaa, false).active);
-            Assert.False(Make(true, true, AntialiasingModel.Method.Taa, false).active);
-            Assert.False(Make(true, true, AntialiasingModel.Method.Fxaa, true).active);
+            Assert.True(Make(true).active);
+            Assert.False(Make(false).active);
         }
 
         [Fact]

@@ -18,9 +18,6 @@ namespace Carbon.Core
         // --- Methods ---
         public virtual void SetUp()
         {
-            if (mIsSetup)
-            { This.Throw<InvalidOperationException>("Already setup"); }
-
             Log.MessageLogged += OnLoggerMessage;
             Log.ExceptionLogged += OnException;
             Log.AssertFailed += OnAssert;
@@ -31,9 +28,6 @@ namespace Carbon.Core
 
         public virtual void TearDown()
         {
-            if (!mIsSetup)
-            { This.Throw<InvalidOperationException>("Not setup"); }
-
             Log.MessageLogged -= OnLoggerMessage;
             Log.ExceptionLogged -= OnException;
             Log.AssertFailed -= OnAssert;
