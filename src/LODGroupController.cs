@@ -326,6 +326,7 @@ namespace Carbon.Core.Unity
             // has wrapped around to negative values.
             this.mCurrentTokenID = 0;
             this.mNumAllocatedTokens = 0;
+            mTokenLookup.Clear();
 
             this.mLODPool = new LODGroupData[kNumLODTokensMax];
             this.mLODTokens = new LODGroupToken[kNumLODTokensMax];
@@ -342,12 +343,13 @@ namespace Carbon.Core.Unity
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Reset()
         {
-            // Only the token array and counters are cleared; mTokenLookup keeps its old entries.
+            // The token array, the lookup and the counters are cleared.
             for ( int i = 0; i < kNumLODTokensMax; ++i )
             {
                 this.mLODTokens[i] = LODGroupToken.Invalid;
             }
             
+            mTokenLookup.Clear();
             mNumAllocatedTokens = 0;
             mCurrentTokenID = 0;
         }
@@ -364,7 +366,7 @@ namespace Carbon.Core.Unity
             // if we're out of tokens, obviously don't need to do any of this
             if ( mNumAllocatedTokens <= 0 ) return;
 
-            var cam = sCameraOverrideInstance ?? mActiveCamera;
+            var cam = sCameraOverrideInstance != null ? sCameraOverrideInstance : mActiveCamera;
 
             Vector3 worldCamPos = cam.transform.position;
             Vector2 sensorSize = cam.sensorSize;
@@ -425,7 +427,7 @@ namespace Carbon.Core.Unity
                 bool skipNode = !currNode.InCameraFrustum || mMaximumLOD <= LOD.Off;
 
                 float camToPointDist = (currNode.WorldAABB.center - worldCamPos).magnitude;
-                float lodBiasMultiplier = currNode.BoundingSphereRadius * mLODBias;
+                float lodBiasMultiplier = mLODBias;
 
                 // Estimate the height that the object occupies on screen
                 float projectedHeight = Mathf.Clamp(currNode.BoundingSphereRadius / ( camToPointDist * topDownH ), 0.0f, 1.0f);
@@ -466,8 +468,8 @@ namespace Carbon.Core.Unity
                 {
                     LOD newLOD;
 
-                    // The bias is multiplied by the bounding radius, so larger objects need a
-                    // larger remapped height to reach each band.
+                    // The thresholds are scaled by the bias alone; the object's size is already in
+                    // its projected height.
                     float fixHighThreshold = currNode.LODThresholds.x * lodBiasMultiplier;
                     float fixMedThreshold = currNode.LODThresholds.y * lodBiasMultiplier;
                     float fixLowThreshold = currNode.LODThresholds.z * lodBiasMultiplier;

@@ -130,5 +130,53 @@ namespace Carbon.Core.Unity.Tests
             Assert.Equal(new[] { ("third", LOD.Low, LOD.High), ("second", LOD.Medium, LOD.High) }, mCalls);
             Assert.Throws<KeyNotFoundException>(() => controller.DeallocateToken(first));
         }
+
+        [Fact]
+        public void ALargeNearBoxReachesHighLOD()
+        {
+            var controller = NewController();
+            // A 20-unit box at 100 units fills half the screen height, over the high threshold.
+            var large = controller.AllocateToken(new Bounds(new Vector3(0f, 0f, 100f), Vector3.one * 20f), null);
+
+            controller.Update();
+
+            Assert.Equal(LOD.High, large.CurrLOD);
+        }
+
+        [Fact]
+        public void ATokenFromBeforeResetLeavesTheNewTokensAlone()
+        {
+            var controller = NewController();
+            Box(controller, "old0", new Vector3(0f, 0f, 5f));
+            var old = Box(controller, "old1", new Vector3(0f, 0f, 50f));
+            controller.Reset();
+            var fresh = Box(controller, "fresh", new Vector3(0f, 0f, 500f));
+
+            Assert.Throws<KeyNotFoundException>(() => controller.DeallocateToken(old));
+            Assert.True(fresh.IsValid());
+            Assert.Equal(new Vector3(0f, 0f, 500f), fresh.Pos);
+        }
+
+        [Fact]
+        public void ADestroyedOverrideCameraGivesWayToTheActiveOne()
+        {
+            var controller = NewController();
+            var near = Box(controller, "near", new Vector3(0f, 0f, 5f));
+            var overrideCam = new GameObject("OverrideCamera").AddComponent<Camera>();
+            overrideCam.transform.position = new Vector3(0f, 0f, -1000f);
+            LODGroupController.sCameraOverride = overrideCam;
+            Object.DestroyImmediate(overrideCam.gameObject);
+
+            try
+            {
+                controller.Update();
+            }
+            finally
+            {
+                LODGroupController.sCameraOverride = null;
+            }
+
+            Assert.Equal(LOD.High, near.CurrLOD);
+        }
     }
 }
