@@ -43,9 +43,9 @@ namespace Carbon.Core.Unity
 
         private IEnumerator DespawnCoroutine(GameObject obj, float seconds)
         {
-            yield return new WaitForSeconds(seconds);
             if(m_StopFXEmissionOnTimerStart)
                 RootFXElement.StopFXEmission();
+            yield return new WaitForSeconds(seconds);
             RootFXElement.DetachElement();
             // Waiting one frame after detaching gives Detached listeners a frame to react before
             // the despawn.

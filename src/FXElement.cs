@@ -142,6 +142,7 @@ namespace Carbon.Core.Unity
 
                 mInitialRendererStates = new List<KeyValuePair<Renderer, bool>>(kLargeCacheSize);
                 mInitialGameObjectStates = new List<KeyValuePair<GameObject, bool>>(kLargeCacheSize);
+                mInitialEmissionStates = new List<KeyValuePair<ParticleSystem, bool>>(kDefaultCacheSize);
 
                 // The static scratch lists are shared by every cache, so building caches is not
                 // reentrant and should happen on one thread.
@@ -173,6 +174,7 @@ namespace Carbon.Core.Unity
                     {
                         mParticleSystems.Capacity += 1;
                         mParticleSystems.Add(ps);
+                        mInitialEmissionStates.Add(new KeyValuePair<ParticleSystem, bool>(ps, ps.emission.enabled));
                     }
 
                     var ve = child.GetComponent<VisualEffect>(); // 0.02ms
@@ -266,13 +268,20 @@ namespace Carbon.Core.Unity
             }
 
             /// <summary>
-            /// Applies tint and scale only to particle systems listed in the specializations. Scale
-            /// blends from the original size: with ScaleApplication 0.5 and scale 3 the factor is
-            /// lerp(1, 3, 0.5) = 2.
+            /// Puts back each emitter's authored emission, then applies tint and scale only to
+            /// particle systems listed in the specializations. Scale blends from the original size:
+            /// with ScaleApplication 0.5 and scale 3 the factor is lerp(1, 3, 0.5) = 2.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void ResetCache(Color tintSpecialization, float scaleSpecialization)
             {
+                foreach (var child in mInitialEmissionStates)
+                {
+                    if (child.Key == null) continue;
+                    var emission = child.Key.emission;
+                    emission.enabled = child.Value;
+                }
+
                 foreach (var e in mParticleSystems)
                 {
                     if (e == null) continue;
@@ -397,7 +406,7 @@ namespace Carbon.Core.Unity
                             if (psp.OriginalShapeScale != UnityEngine.Vector3.zero)
                             {
                                 var ms = e.shape;
-                                ms.scale = psp.OriginalShapeScale * scaleSpecialization;
+                                ms.scale = psp.OriginalShapeScale * CMath.Lerp(1, scaleSpecialization, psp.ScaleApplication);
                             }
                         }
                     }
@@ -441,6 +450,7 @@ namespace Carbon.Core.Unity
 
             private readonly List<KeyValuePair<Renderer, bool>> mInitialRendererStates;
             private readonly List<KeyValuePair<GameObject, bool>> mInitialGameObjectStates;
+            private readonly List<KeyValuePair<ParticleSystem, bool>> mInitialEmissionStates;
             private static readonly List<ParticleSystemRenderer> sParticleSystemRendererScratchpad;
         };
 
@@ -798,10 +808,12 @@ namespace Carbon.Core.Unity
 
                             // A very high simulation speed with a tiny Simulate step makes the
                             // particle system settle immediately while it stays in local scaling
-                            // mode.
+                            // mode; the authored speed is put back for the next spawn.
+                            var simulationSpeed = pmain.simulationSpeed;
                             pmain.simulationSpeed = 20000.0F;
 
                             e.Simulate(float.Epsilon);
+                            pmain.simulationSpeed = simulationSpeed;
                         }
                         catch (Exception)
                         {

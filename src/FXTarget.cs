@@ -63,10 +63,9 @@ namespace Carbon.Core.Unity
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Equals(FXTarget other)
         {
-            // Vector3 == compares approximately while TargetRadius uses exact float equality, so
-            // equal targets can still hash differently.
+            // Exact comparisons throughout, so equal targets always hash alike.
             return
-                Offset == other.Offset &&
+                Offset.Equals(other.Offset) &&
                 EqualityComparer<Transform>.Default.Equals(Target, other.Target) &&
                 TargetRadius == other.TargetRadius &&
                 UseLocalSpaceOffset == other.UseLocalSpaceOffset;

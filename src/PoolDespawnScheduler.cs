@@ -105,8 +105,8 @@ namespace Carbon.Core.Unity
                 bucket.Add(sDespawnDataComparer);
                 mSchedule.Add(time, bucket);
             }
-            // Rescheduling at a different time adds a second entry, so the instance can be
-            // despawned once per bucket.
+            // Rescheduling at a different time adds a second entry; the first to fire despawns the
+            // instance, and the despawn drops the other.
             mAwaitingDespawn.Add(instance);
         }
 
@@ -148,8 +148,10 @@ namespace Carbon.Core.Unity
 
         public void Remove(UnityEngine.Object instance)
         {
-            // Only clears the awaiting flag; the entry stays in its bucket and is still despawned
-            // when that time arrives.
+            // Drops the instance's entries from every bucket, so a cancelled despawn never fires.
+            sDespawnDataComparer = new DespawnData(instance, null);
+            foreach(var kvp in mSchedule)
+                kvp.Value.Remove(sDespawnDataComparer);
             mAwaitingDespawn.Remove(instance);
         }
 

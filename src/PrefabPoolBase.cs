@@ -115,15 +115,15 @@ namespace Carbon.Core.Unity
 
         public Object SpawnWithArgs<TArgsType>(Vector3 position, Quaternion orientation, TArgsType args, object data = null )
         {
+            // This check runs before TrySpawnObject, so a null args takes no instance and no unit
+            // of the per-frame spawn budget.
+            if (args == null)
+                throw new System.ArgumentException($"{nameof(PrefabPoolBase)}.{nameof(Spawn)}: args cannot be null!");
+
             var realInstance = TrySpawnObject(position, orientation);
 
             if (realInstance == null)
                 throw new System.NullReferenceException($"{nameof(PrefabPoolBase)}.{nameof(Spawn)}: Failed to get from pool! This usually means that the object was over the MaxInstances threshold for this pool! To bypass this threshold, configure a SpawnProperties for the script type using UnityObjectPoolAttributes! Or you forgot to call PrewarmPoolAssociatedWithPrefab for preallocating!!");
-
-            // This check runs after TrySpawnObject, so a null args still consumes one unit of the
-            // per-frame spawn budget before the throw.
-            if (args == null)
-                throw new System.ArgumentException($"{nameof(PrefabPoolBase)}.{nameof(Spawn)}: args cannot be null!");
 
             var instanceTransform = GetInstanceTransform(realInstance);
             var instanceParent = instanceTransform.parent;
@@ -160,6 +160,13 @@ namespace Carbon.Core.Unity
             {
                 Debug.Log($"{nameof(PrefabPoolBase)}.{nameof(Prewarm)} TrySpawnObject...");
                 var instance = TrySpawnObject(Vector3.zero, Quaternion.identity, false);
+                // A pool already at MaxInstances refuses the creation: prewarming stops there and
+                // only the instances made so far are despawned.
+                if (instance == null)
+                {
+                    spawnLimit = index;
+                    break;
+                }
                 var instanceTransform = GetInstanceTransform(instance);
                 // Instances are parked under the first root object of the pool scene, so that
                 // scene must contain at least one root object.
@@ -179,7 +186,9 @@ namespace Carbon.Core.Unity
         public void DespawnWithDelay(float delay, Object instance, object data = null)
         {
             // The delay is relative; it is turned into an absolute Time.time timestamp, which is
-            // the key the scheduler sorts by.
+            // the key the scheduler sorts by. The instance is kept as Despawn names it, so a
+            // manual despawn finds and cancels the entry.
+            instance = GetPooledObject(instance);
             mDespawnScheduler.ScheduleDespawnAt(UnityEngine.Time.time + delay, instance, data);
         }
 
@@ -201,7 +210,7 @@ namespace Carbon.Core.Unity
             mDespawnedInstances.Add(instance, out _);
 
             // A manual despawn cancels any pending delayed despawn for the same instance by
-            // dropping it from the awaiting set.
+            // dropping its entries from the schedule.
             if (mDespawnScheduler.Contains(instance))
                 mDespawnScheduler.Remove(instance);
         }
@@ -334,11 +343,10 @@ namespace Carbon.Core.Unity
                 // with a limit of 3, the fourth call in one frame returns null.
                 if (useRateLimiting && mPoolProperties.MaxSpawnsPerFrame != UnityObjectPoolAttributes.PoolsSpawnProperties.kNoLimitValue && mSpawnCountThisFrame >= mPoolProperties.MaxSpawnsPerFrame)
                 {
-                    // Keeps the log to once per call until the counter reaches 149, after which
-                    // the condition stays false and no further rate-limit messages are logged.
-                    if (mLimitSpamTrySpawn % 150 != 149)
+                    // Logs the first refusal and then one in every 150, so a hit limit does not
+                    // flood the log.
+                    if (mLimitSpamTrySpawn++ % 150 == 0)
                     {
-                        ++mLimitSpamTrySpawn;
                         Debug.Log($"[Carbon] Could not spawn new instance of {PrefabName} because the rate limiter has been hit.");
                     }
                     return null;

@@ -143,6 +143,40 @@ namespace Carbon.Core.Unity.Tests
         }
 
         [Fact]
+        public void DespawnTimerStopsEmissionWhenItStarts()
+        {
+            TestSupport.Boot();
+            var prefab = NewPrefab("Jet");
+            new GameObject("Emitter").AddComponent<ParticleSystem>().transform.SetParent(prefab.transform);
+            var timer = prefab.gameObject.AddComponent<FXDespawnTimerEvent>();
+            timer.EventTrigger = Events.Spawned;
+            Set(timer, "m_DespawnTimer", 0.25f);
+            Set(timer, "m_StopFXEmissionOnTimerStart", true);
+
+            var fx = Pools.SpawnObjectWithArgs(prefab, Vector3.zero, Quaternion.identity, FXSpawnOptions.kDefault);
+            StandInPlayer.RunFrame();
+            Assert.True(fx.gameObject.activeSelf);
+            Assert.False(fx.gameObject.GetComponentInChildren<ParticleSystem>().emission.enabled);
+        }
+
+        [Fact]
+        public void RespawnedEmitterHasItsAuthoredEmissionAndSpeed()
+        {
+            TestSupport.Boot();
+            var prefab = NewPrefab("Fountain");
+            new GameObject("Emitter").AddComponent<ParticleSystem>().transform.SetParent(prefab.transform);
+
+            var fx = Pools.SpawnObjectWithArgs(prefab, Vector3.zero, Quaternion.identity, FXSpawnOptions.kDefault);
+            var emitter = fx.gameObject.GetComponentInChildren<ParticleSystem>();
+            fx.StopFXEmission();
+            fx.Despawn();
+            Assert.Equal(1f, emitter.main.simulationSpeed);
+
+            Assert.Same(fx, Pools.SpawnObjectWithArgs(prefab, Vector3.zero, Quaternion.identity, FXSpawnOptions.kDefault));
+            Assert.True(emitter.emission.enabled);
+        }
+
+        [Fact]
         public void RandomSubEffectIsCreatedUnderTheRootWithItsLodPinned()
         {
             TestSupport.Boot();

@@ -220,6 +220,36 @@ namespace Carbon.Core.Unity.Tests
         }
 
         [Fact]
+        public void ManualDespawnCancelsThePendingDelayedDespawn()
+        {
+            TestSupport.Boot();
+            var prefab = NewPrefab();
+            var probe = Pools.SpawnObject(prefab, Vector3.zero, Quaternion.identity);
+            probe.transform.SetParent(probe.InstanceParent);
+            Pools.DespawnObjectWithDelay(probe, 0.1f);
+            Despawn(probe);
+
+            // The reused instance must not be despawned by the cancelled entry.
+            Assert.Same(probe, Pools.SpawnObject(prefab, Vector3.zero, Quaternion.identity));
+            StandInPlayer.RunFrames(12);
+            Assert.True(probe.gameObject.activeSelf);
+            Assert.Equal(1, probe.Disabled);
+        }
+
+        [Fact]
+        public void PrewarmOfAPoolAtMaxInstancesCreatesNothing()
+        {
+            TestSupport.Boot();
+            var prefab = NewPrefab();
+            Assert.True(Pools.TryCreatePoolAwareSpawnPoolWithConfig(prefab, Limits(1, 1, SpawnProperties.kNoLimitValue)));
+            var only = Pools.SpawnObject(prefab, Vector3.zero, Quaternion.identity);
+
+            Pools.PrewarmPoolAssociatedWithPrefab(prefab, SpawnProperties.kDefault);
+            Assert.Equal(1, CountClones("Probe"));
+            Assert.Equal(0, only.Disabled);
+        }
+
+        [Fact]
         public void DespawningAnInstanceOfNoPoolThrows()
         {
             TestSupport.Boot();
