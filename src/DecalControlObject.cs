@@ -410,7 +410,7 @@ namespace Carbon.Core.Unity
         private Material GetDecalMaterial()
         {
             // Atlas-Occlusion or Atlas-Roughness decal type
-            if (mUseNormalsOnly)
+            if (mUseNormalsOnly || SurfaceMap)
             {
                 return GetDecalSurfaceMapMaterial();
             }
@@ -434,8 +434,8 @@ namespace Carbon.Core.Unity
         [MethodImpl(MethodImplOptions.NoInlining)]
         private Material GetDecalSurfaceMapMaterial()
         {
-            // Inside this method mUseNormalsOnly is always true, so only the normal-only cube or
-            // spline material can come back; the lit branches are never reached.
+            // A normals-only decal gets the normal-only cube or spline material; a decal with a
+            // surface map gets the lit one, over-set or not.
             return DecalDebugUI.DecalDebugColorsToggled ? sInvalidDecalMaterial : mUseNormalsOnly ? (IsCubeDecal ? sNormalOnlyMaterial : sNormalOnlySplineMaterial) :  (DrawOverSetDressing ? (IsCubeDecal ? sLitOverSetMaterial : sLitOverSetSplineMaterial) : (IsCubeDecal ? sLitMaterial : sLitSplineMaterial));
         }
 

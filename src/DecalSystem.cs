@@ -683,6 +683,12 @@ namespace Carbon.Core.Unity
             [MethodImpl(MethodImplOptions.NoInlining)]
             public bool RemoveDecal(DecalControlObject decalController)
             {
+                // The buffer stops listening first, so a later visibility change cannot add the
+                // removed decal back.
+                decalController.OnDiffuseVisibilityChanged -= OnDiffuseDecalVisibilityChanged;
+                decalController.OnNormalOnlyVisibilityChanged -= OnNormalOnlyDecalVisibilityChanged;
+                decalController.OnLitDecalVisibilityChanged -= OnLitDecalVisibilityChanged;
+
                 // A sortable buffer removes from the first set that holds the decal and returns,
                 // so a decal in several sets stays in the others.
                 if (mIsSortable && mDecalsDiffuse.Remove(decalController))
@@ -703,10 +709,12 @@ namespace Carbon.Core.Unity
                     return true;
                 }
 
-                // Unsortable buffers remove only from the master list; the visibility sets and
-                // this buffer's event subscriptions stay as they are.
+                // Unsortable buffers remove from the master list and from every visibility set.
                 if (!mIsSortable && mMasterDecalList.Remove(decalController))
                 {
+                    mIsDiffuseVisibilityDirty |= mDecalsDiffuse.Remove(decalController);
+                    mIsNormalsOnlyVisibilityDirty |= mDecalsNormalsOnly.Remove(decalController);
+                    mIsLitVisbilityDirty |= mDecalsBothLitDiffuse.Remove(decalController);
                     return true;
                 }
 
@@ -788,9 +796,8 @@ namespace Carbon.Core.Unity
             {
                 CommandBuffer.Clear();
 
-                // With no visible lit decals the buffer stays empty and the flags reset, even if
-                // diffuse or normals-only decals are visible.
-                if (LitDecalsCount == 0)
+                // With no visible decals the buffer stays empty and the flags reset.
+                if (DiffuseDecalCount == 0 && NormalsOnlyCount == 0)
                 {
 
                     mIsDiffuseVisibilityDirty = false;

@@ -227,13 +227,14 @@ namespace Carbon.Core.Unity
 
 				if (leftSideTooTight || rightSideTooTight)
 				{
-					//Early out, because these tiles are slated for removal.
+					//Early out, because this section is pinched to its center.
 					if (rightSideTooTight && leftSideTooTight)
 					{
 						// When both sides fold, the width drops to zero and the points collapse to
-						// the origin, so the section degenerates.
+						// the center, so the section degenerates.
+						Vector2 flatCenter = new Vector2((float)currentSubdivision.Point.x, (float)currentSubdivision.Point.z);
 						currentSubdivision = new SplineSubdivision(currentSubdivision.Point, Real.Zero, currentSubdivision.ArcLength, 
-																	Vector2.zero, Vector2.zero);
+																	flatCenter, flatCenter);
 						subdivisions[i] = currentSubdivision;
 						continue;
 					}
@@ -312,9 +313,7 @@ namespace Carbon.Core.Unity
 
 			Q64.Vector2 flatUnitNormal = GetSplineFlatUnitNormal(spline, segmentIndex, currentT);
 			Q64.Vector3 localOrigin = spline.GetPointAt(0, Real.Zero);
-			// The center is made relative to the start of the spline; the flat edge points then
-			// get the offset back through GetVerticalOffsetVector.
-			centerPoint -= localOrigin;
+			// The center stays in world space, where the mesh and the shader data use it.
 
 			Vector2 leftPoint, rightPoint;
 			GetLeftAndRightPoints(centerPoint, flatUnitNormal, adjustedWidth, localOrigin, out leftPoint, out rightPoint);

@@ -44,9 +44,8 @@ namespace Carbon.Core.Unity
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool Equals(object rhs)
 		{
-			// This cast throws InvalidCastException for an argument that is not a
-			// SplineShaderData.
-			return Equals((SplineShaderData)rhs);
+			// An argument that is not a SplineShaderData compares unequal.
+			return Equals(rhs as SplineShaderData);
 		}
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -10,7 +10,7 @@ using Vector2 = UnityEngine.Vector2;
 namespace Carbon.Core.Unity
 {
 	/// <summary>
-	/// This is an immutable sample of the spline: a center point relative to the spline's start, the
+	/// This is an immutable sample of the spline: a center point in world space, the
 	/// cumulative arc length, and the edge points in the XZ plane, given as (x,z) in a Vector2.
 	/// </summary>
 	public struct SplineSubdivision

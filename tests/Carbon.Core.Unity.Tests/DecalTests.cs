@@ -77,6 +77,22 @@ namespace Carbon.Core.Unity.Tests
         }
 
         [Fact]
+        public void DecalWithASurfaceMapGetsTheLitMaterial()
+        {
+            StandInPlayer.Reset();
+            DecalControlObject.InitializeSceneDecalMaterials();
+            var plain = DecalControlObject.GetDecal(sDiffuse, Matrix4x4.identity, 0, Color.white, Vector2.one, sBump, sBump);
+            var overSet = DecalControlObject.GetDecal(sDiffuse, Matrix4x4.identity, 0, Color.white, Vector2.one, sBump, sBump, drawOverSetDressing: true);
+            plain.UpdateDecal();
+            overSet.UpdateDecal();
+
+            Assert.Equal(CarbonShaderConstants.Decals.kDecal_Lit, plain.Mat.shader.name);
+            Assert.Equal(CarbonShaderConstants.Decals.kDecal_Lit, overSet.Mat.shader.name);
+            Assert.NotSame(plain.Mat, overSet.Mat);
+            Done(plain, overSet);
+        }
+
+        [Fact]
         public void ReleasedDecalIsResetAndHandedBackByGetDecal()
         {
             StandInPlayer.Reset();
@@ -197,6 +213,49 @@ namespace Carbon.Core.Unity.Tests
                 Assert.Equal((float)subdivisions[k].ArcLength, vertices[k * 4].z, 2);
             }
             Assert.Equal(30f, vertices[vertices.Length - 4].z, 2);
+        }
+
+        [Fact]
+        public void EnclosingMeshOfASplineAwayFromTheOriginSitsOnTheSpline()
+        {
+            StandInPlayer.Reset();
+            var spline = new CatmullRomSpline(new[] { P(10, 5, -10), P(10, 5, 0), P(10, 5, 10), P(10, 5, 20) });
+
+            Vector3[] vertices = SplineDecalUtilities.GenerateEnclosingMesh(spline, 2f, 0f, 0.2f, new Collection<SplineSubdivision>()).vertices;
+
+            Assert.True((vertices[0] - new Vector3(10f, 5f, 0f)).magnitude < 1e-3f);
+            Assert.True((vertices[vertices.Length - 4] - new Vector3(10f, 5f, 10f)).magnitude < 1e-3f);
+            Assert.Equal(10f, (vertices[2].x + vertices[3].x) * 0.5f, 3);
+        }
+
+        [Fact]
+        public void EnclosingMeshPinchesASectionFoldedOnBothSidesToItsCenter()
+        {
+            StandInPlayer.Reset();
+            // A hairpin: heading along x, then back, one unit apart, narrower than the width.
+            var spline = new CatmullRomSpline(new[] { P(-10, 0, 0), P(0, 0, 0), P(0, 0, 1), P(-10, 0, 1) });
+            var subdivisions = new Collection<SplineSubdivision>();
+
+            SplineDecalUtilities.GenerateEnclosingMesh(spline, 4f, 0f, 0.2f, subdivisions);
+
+            int pinched = 0;
+            foreach (var s in subdivisions)
+            {
+                if (s.Width == 0)
+                {
+                    var center = new Vector2((float)s.Point.x, (float)s.Point.z);
+                    Assert.Equal(center, s.FlatLeftPoint);
+                    Assert.Equal(center, s.FlatRightPoint);
+                    pinched++;
+                }
+            }
+            Assert.NotEqual(0, pinched);
+        }
+
+        [Fact]
+        public void ShaderDataIsUnequalToAnObjectOfAnotherType()
+        {
+            Assert.False(new SplineShaderData().Equals("data"));
         }
 
         [Fact]
