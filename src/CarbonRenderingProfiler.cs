@@ -17,7 +17,7 @@ namespace Carbon.Core.Unity
     {
         #region Fields
 
-        private Dictionary<CameraEvent, CommandBuffer> mAddedBuffers;
+        private Dictionary<CameraEvent, CommandBuffer> mAddedBuffers = new Dictionary<CameraEvent, CommandBuffer>();
         private Camera mCamera;
         private uint mCameraID;
 
@@ -45,8 +45,6 @@ namespace Carbon.Core.Unity
                 profilerBuffer.name = "CarbonProfilerCameraEvent" + ((CameraEvent)cameraEvent).ToString();
                 profilerBuffer.IssuePluginEvent(GetRenderEventFunc(), (int)index);
                 this.mCamera.AddCommandBuffer((CameraEvent)cameraEvent, profilerBuffer);
-                // mAddedBuffers is never created in this class, so this Add would throw if it were
-                // reached.
                 this.mAddedBuffers.Add((CameraEvent)cameraEvent, profilerBuffer);
 
                 index++;

@@ -290,15 +290,17 @@ namespace Carbon.Core.Unity
             mTargetAspectRatio = kDefaultAspectRatio;
 
             // Screen.resolutions can list the same width and height more than once, for example at
-            // different refresh rates. The map keeps one entry per name, but the selectable list
-            // adds every duplicate.
+            // different refresh rates. The map and the selectable list keep one entry per name.
             foreach (Resolution resolution in Screen.resolutions)
             {
                 string resolutionName = GetResolutionString(resolution);
                 IntVector2 resolutionValue = new IntVector2(resolution.width, resolution.height);
 
                 mResolutionsByName[resolutionName] = resolutionValue;
-                mSelectableResolutions.Add(resolutionName);
+                if (mSelectableResolutions.IndexOf(resolutionName) < 0)
+                {
+                    mSelectableResolutions.Add(resolutionName);
+                }
             }
 
             Fullscreen = mFullscreenSetting.val;
@@ -313,9 +315,9 @@ namespace Carbon.Core.Unity
             }
             else
             {
-                // This throws KeyNotFoundException when the saved setting is not a resolution this
-                // display reports.
-                resolutionFromConfig = mResolutionsByName[mResolutionSetting.val];
+                // A saved setting that is not a resolution this display reports gives (0, 0), which
+                // the validation below turns down.
+                mResolutionsByName.TryGetValue(mResolutionSetting.val, out resolutionFromConfig);
             }
 
             Resolution = resolutionFromConfig;
@@ -328,6 +330,9 @@ namespace Carbon.Core.Unity
 
             if (!ValidateResolution(resolutionFromConfig.x, resolutionFromConfig.y))
             {
+                // The default is the display's current mode, the setting's own default.
+                Resolution = new IntVector2(Screen.currentResolution.width, Screen.currentResolution.height);
+                mResolutionSetting.val = GetResolutionString(Screen.currentResolution);
                 WorkaroundCoroutineRunner.Instance.Run(WaitForResolutionSet());
                 UnityEngine.Debug.LogWarningFormat(
                     "Resolution {0} is not supported. Setting to default.",

@@ -26,11 +26,7 @@ namespace Carbon.Core.Unity
         // Matrices
         public static class Matrices
         {
-            /// <summary>
-            /// Never assigned in the code shown, so it keeps the default 0 unless it is set
-            /// elsewhere in the partial class.
-            /// </summary>
-            public static readonly int kViewProjectionInverse;
+            public static readonly int kViewProjectionInverse = Shader.PropertyToID("_ViewProjectionInverse");
         }
 
         // Decals

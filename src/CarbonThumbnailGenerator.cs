@@ -26,8 +26,8 @@ namespace Carbon.Core.Unity
 
             SpawnPoolManager.Pool pool = null;
 
-            // A temporary pooler object for this run; it is destroyed only at the end, and the
-            // early return on a failed load skips that cleanup.
+            // A temporary pooler object for this run; it is destroyed at the end, or on the early
+            // return for a failed load.
             var g = new GameObject("PreviewTempPooler");
             var poolManager = g.AddComponent<SpawnPoolManager>();
             pool = new SpawnPoolManager.Pool(setPieces.Length);
@@ -106,8 +106,8 @@ namespace Carbon.Core.Unity
                     // setup a render texture with which to grab the framing
                     var setPieceThumbnail = new RenderTexture(bitmapSize, bitmapSize, 32, RenderTextureFormat.ARGB32);
 
-                    // Blocks the calling thread while loading; a Failed state returns false
-                    // without destroying the preview camera or the pooler.
+                    // Blocks the calling thread while loading; a Failed state cleans up and
+                    // returns false.
                     while ( ( assetDescriptor.State == StreamableAssetDescriptor.LoadState.InProgress ) )
                     {
                         Thread.Sleep(1);
@@ -118,6 +118,12 @@ namespace Carbon.Core.Unity
                         }
                         else if ( ( assetDescriptor.State == StreamableAssetDescriptor.LoadState.Failed ) )
                         {
+                            framingCollider.transform.SetParent(setPieceInstance.transform);
+                            Object.Destroy(setPieceInstance);
+                            setPieceThumbnail.Release();
+                            Object.Destroy(setPieceThumbnail);
+                            Object.Destroy(g);
+                            Object.Destroy(previewCameraObject);
                             return false;
                         }
                     }
@@ -135,18 +141,28 @@ namespace Carbon.Core.Unity
 
                     Texture2D setPieceThumnailPNG = new Texture2D(bitmapSize, bitmapSize, TextureFormat.ARGB32, false);
 
-                    // The camera target is cleared before the copy, and CopyTexture needs the two
-                    // sizes and formats to match.
+                    // The camera target is cleared, then the render is read back into the
+                    // texture's CPU data, which EncodeToPNG writes.
                     previewCamera.targetTexture = null;
-                    Graphics.CopyTexture(setPieceThumbnail, setPieceThumnailPNG);
+                    RenderTexture.active = setPieceThumbnail;
+                    setPieceThumnailPNG.ReadPixels(new Rect(0, 0, bitmapSize, bitmapSize), 0, 0);
+                    setPieceThumnailPNG.Apply();
+                    RenderTexture.active = null;
 
                     byte[] bytes = setPieceThumnailPNG.EncodeToPNG();
                     // The file name comes from the asset ID, so a later asset with the same ID
                     // overwrites the file.
                     System.IO.File.WriteAllBytes(OutputPath + "/" + assetDescriptor.Id + ".png", bytes);
 
+                    setPieceThumbnail.Release();
+                    Object.Destroy(setPieceThumbnail);
+                    Object.Destroy(setPieceThumnailPNG);
+
                     assetBundleManager.EvictBundles();
 
+                    // The framing collider goes back to its set piece, so the pedestal, the spawn
+                    // template, does not gather it.
+                    framingCollider.transform.SetParent(setPieceInstance.transform);
                     pool.DespawnObject(setPieceInstance);
                 }
             

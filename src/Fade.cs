@@ -40,9 +40,9 @@ public class Fade : MonoBehaviour
     {
         if (Alpha != TargetAlpha)
         {
-            // Alpha moves by Duration/0.125 per second, so the default 0.125 takes one second from
+            // Alpha moves by 1/Duration per second, so the default 0.125 takes 0.125 seconds from
             // 0 to 1.
-            Alpha = Mathf.MoveTowards(Alpha, TargetAlpha, Duration * Time.deltaTime / 0.125f);
+            Alpha = Mathf.MoveTowards(Alpha, TargetAlpha, Time.deltaTime / Duration);
         }
         else
         {

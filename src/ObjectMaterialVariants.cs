@@ -54,9 +54,9 @@ namespace Carbon.Core.Unity
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static int GetObjectMaterialVariantCount(this GameObject go)
         {
-            // Counts components, not families; with DisallowMultipleComponent that is 0 or 1.
+            // Counts the families of the one component (DisallowMultipleComponent), 0 without it.
             go.GetComponents(mMaterialOptionsScratchpad);
-            return mMaterialOptionsScratchpad.Count;
+            return mMaterialOptionsScratchpad.Count > 0 ? mMaterialOptionsScratchpad[0].MaterialFamilies.LengthSafe() : 0;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -14,10 +14,10 @@ namespace Carbon.Core.Unity
 
         private const string kUICameraTag = "UICamera";
 
-        public UICameraViewportController()
+        private void Awake()
         {
-            // Applies the current screen size once at construction, before any resolution-change
-            // event arrives.
+            // Applies the current screen size once when the component wakes, before any
+            // resolution-change event arrives.
             ScreenResolution(new IntVector2(Screen.width, Screen.height));
         }
 

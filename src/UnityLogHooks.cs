@@ -72,10 +72,10 @@ namespace Carbon.Core.Unity
 
                 // IMPORTANT!!
                 //
-                // Unity 4 pauses on error for FATAL or ERROR. That means we can't let unity know
+                // Unity 4 pauses on error for FATAL or ERROR. That means we can only let unity know
                 //   about log for anything lesser (warnings etc.).
                 //
-                if(sev != Log.Severity.ERROR && sev != Log.Severity.LEVEL_COUNT)
+                if(sev != Log.Severity.ERROR && sev != Log.Severity.FATAL)
                 {
 
                     // Retail builds always fall back to native Unity for the IO, as we should

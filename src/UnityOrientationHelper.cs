@@ -38,10 +38,10 @@ namespace Carbon.Core.Unity
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Orientation2 GridCellNeighbourToOrientation2(GridCellNeighbour facing)
         {
-            // The angle is π times (i + j) of the neighbour offset, so it depends only on that
-            // sum.
-            var countCounterClockwise = Q64.PI * (facing.i + facing.j);
-            return Orientation2.FromCounterClockwiseAngle(countCounterClockwise);
+            // The offset (i along X, j along Z) is the facing: Acos of its Z share gives the
+            // unsigned angle from forward, and the sign of i picks the direction.
+            var countCounterClockwise = Q64.Acos((Real)facing.j / Q64.Sqrt(facing.i * facing.i + facing.j * facing.j));
+            return Orientation2.FromCounterClockwiseAngle(facing.i < 0 ? -countCounterClockwise : countCounterClockwise);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -74,9 +74,8 @@ namespace Carbon.Core.Unity
                 RenderSettings.skybox = SkyboxMat;
                 RenderSettings.flareFadeSpeed = 0;
                 RenderSettings.flareStrength = 0;
-                // Trilight mode uses gradient colours, so ambientLight alone may not set all of
-                // the scene's ambient.
-                RenderSettings.ambientMode = AmbientMode.Trilight;
+                // Flat mode lights the whole scene with the single ambient colour.
+                RenderSettings.ambientMode = AmbientMode.Flat;
                 RenderSettings.ambientLight = AmbientColour;
                 RenderSettings.ambientIntensity = AmbientIntensity;
                 RenderSettings.defaultReflectionMode = DefaultReflectionMode.Custom;

@@ -143,7 +143,16 @@ namespace UnityEngine
                     }
                 }
             }
-            var component = (Component)Activator.CreateInstance(componentType, true);
+            Component component;
+            MonoBehaviour.sStandInConstructing = true;
+            try
+            {
+                component = (Component)Activator.CreateInstance(componentType, true);
+            }
+            finally
+            {
+                MonoBehaviour.sStandInConstructing = false;
+            }
             component.mGameObject = this;
             mComponents.Add(component);
             if (component is MonoBehaviour behaviour)

@@ -12,6 +12,9 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> sAll = new List<MonoBehaviour>();
         private static readonly Dictionary<(Type, string), MethodInfo> sMessages = new Dictionary<(Type, string), MethodInfo>();
 
+        // Set while a script's constructor runs, when Unity forbids engine calls (Screen.width).
+        [ThreadStatic] internal static bool sStandInConstructing;
+
         private bool mAwoken;
         private bool mStarted;
         // OnEnable was called and OnDisable is still owed.

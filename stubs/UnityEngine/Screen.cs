@@ -24,7 +24,21 @@ namespace UnityEngine
             StandInReset();
         }
 
-        public static int width { get; private set; }
+        private static int sWidth;
+
+        // As in Unity, a script's constructor may not read it.
+        public static int width
+        {
+            get
+            {
+                if (MonoBehaviour.sStandInConstructing)
+                {
+                    throw new InvalidOperationException("get_width is not allowed to be called from a MonoBehaviour constructor, call it in Awake or Start instead.");
+                }
+                return sWidth;
+            }
+            private set { sWidth = value; }
+        }
 
         public static int height { get; private set; }
 

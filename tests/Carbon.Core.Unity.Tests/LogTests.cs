@@ -89,8 +89,8 @@ namespace Carbon.Core.Unity.Tests
             var unity = new RecordingHandler();
             Debug.unityLogger.logHandler = unity;
 
-            // Its seven test messages enter Log once each; the assert, FATAL, goes on to Unity's
-            // previous handler as an exception and does not come back.
+            // Its seven test messages enter Log once each; the assert, FATAL, like the errors,
+            // stays out of Unity, which pauses on them.
             var logged = RecordLog(() => UnityErrorEscalator.Initialize(null));
             Assert.IsType<UnityLogHooks>(Debug.unityLogger.logHandler);
             Assert.True(Debug.unityLogger.logEnabled);
@@ -98,7 +98,7 @@ namespace Carbon.Core.Unity.Tests
             Assert.Equal(new[] { Log.Severity.MESSAGE, Log.Severity.ERROR, Log.Severity.ERROR, Log.Severity.FATAL, Log.Severity.ERROR, Log.Severity.WARN, Log.Severity.MESSAGE },
                 logged.ConvertAll(m => m.Sev));
             Assert.All(logged, m => Assert.Equal(Log.Channel.Debug, m.Channel));
-            Assert.Equal(LogType.Exception, Assert.Single(unity.Logged).Type);
+            Assert.Empty(unity.Logged);
 
             // The filter keeps warnings out of Log; errors pass.
             logged = RecordLog(() =>

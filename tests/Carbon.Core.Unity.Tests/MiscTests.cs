@@ -49,15 +49,18 @@ namespace Carbon.Core.Unity.Tests
             Assert.Equal(-0.8f, (float)back.y, kEpsilon);
         }
 
-        [Fact]
-        public void GridNeighbourOrientationIsPiTimesTheOffsetSum()
+        [Theory]
+        [InlineData(0, 1, 0f)]
+        [InlineData(1, 0, 90f)]
+        [InlineData(0, -1, 180f)]
+        [InlineData(-1, 0, -90f)]
+        [InlineData(1, 1, 45f)]
+        [InlineData(-1, -1, -135f)]
+        public void GridNeighbourOrientationFacesTheOffset(int i, int j, float degrees)
         {
             StandInPlayer.Reset();
-            var neighbour = new GridCellNeighbour { i = 1, j = 1 };
-
-            Orientation2 orientation = UnityOrientationHelper.GridCellNeighbourToOrientation2(neighbour);
-            Assert.Equal(Q64.PI + Q64.PI, orientation.CounterClockwiseAngle);
-            Assert.Equal(Q64.PI, UnityOrientationHelper.GridCellNeighbourToOrientation2(new GridCellNeighbour { i = 0, j = 1 }).CounterClockwiseAngle);
+            Orientation2 orientation = UnityOrientationHelper.GridCellNeighbourToOrientation2(new GridCellNeighbour { i = i, j = j });
+            Assert.Equal(degrees, (float)Q64.ToDegrees(orientation.CounterClockwiseAngle), 0.01f);
         }
 
         private sealed class Dialog
@@ -114,9 +117,10 @@ namespace Carbon.Core.Unity.Tests
             BugsplatModalDialog closed = null;
             d.Script.Open(dialog => closed = dialog);
 
-            StandInPlayer.RunFrames(30);
+            // The fade's default Duration is 0.125 seconds.
+            StandInPlayer.RunFrames(4);
             Assert.InRange(d.Group.alpha, 0.4f, 0.6f);
-            StandInPlayer.RunFrames(40);
+            StandInPlayer.RunFrames(10);
             Assert.Equal(1f, d.Group.alpha);
             Assert.False(d.Fade.enabled);
 

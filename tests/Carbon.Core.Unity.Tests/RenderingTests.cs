@@ -43,7 +43,7 @@ namespace Carbon.Core.Unity.Tests
                 new ObjectMaterialFamily { Materials = new[] { red, null } },
             };
 
-            Assert.Equal(1, go.GetObjectMaterialVariantCount());
+            Assert.Equal(2, go.GetObjectMaterialVariantCount());
             go.SetObjectMaterialVariant(1);
 
             Material[] now = renderer.sharedMaterials;
@@ -144,12 +144,19 @@ namespace Carbon.Core.Unity.Tests
 
             Assert.True(RenderSettings.fog);
             Assert.Same(skybox, RenderSettings.skybox);
-            Assert.Equal((AmbientMode.Trilight, new Color(0.2f, 0.3f, 0.4f, 1f), 0.7f), (RenderSettings.ambientMode, RenderSettings.ambientLight, RenderSettings.ambientIntensity));
+            Assert.Equal((AmbientMode.Flat, new Color(0.2f, 0.3f, 0.4f, 1f), 0.7f), (RenderSettings.ambientMode, RenderSettings.ambientLight, RenderSettings.ambientIntensity));
             Assert.Equal(DefaultReflectionMode.Custom, RenderSettings.defaultReflectionMode);
             Assert.Same(reflection, RenderSettings.customReflection);
             Assert.Equal(1, DynamicGI.StandInUpdateEnvironmentCount);
             Assert.Equal(1.5f, Shader.GetGlobalFloat(ShaderPropertyIDs._Exposure));
             Assert.Equal(Matrix4x4.identity, Shader.GetGlobalMatrix(ShaderPropertyIDs._SkyMatrix));
+        }
+
+        [Fact]
+        public void ViewProjectionInverseIsTheShaderPropertysId()
+        {
+            StandInPlayer.Reset();
+            Assert.Equal(Shader.PropertyToID("_ViewProjectionInverse"), CarbonShaderConstants.Matrices.kViewProjectionInverse);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
+using Carbon.Core.Services;
 using UnityEngine;
 using Xunit;
 
@@ -90,6 +91,33 @@ namespace Carbon.Core.Unity.Tests
 
             Assert.Equal(1, heard);
             Assert.Equal(new Rect(0f, 0f, 1f, 1f), camera.rect);
+        }
+
+        [Fact]
+        public void ASavedResolutionTheDisplayDoesNotReportFallsBackToTheCurrentOne()
+        {
+            TestSupport.Boot();
+            var settings = new CarbonResolutionSettings();
+            ResolutionVar(settings).val = "1600 x 1200";
+
+            ((ISetUp)settings).SetUp();
+            StandInPlayer.RunFrames(5);
+
+            Assert.Equal(new IntVector2(1920, 1080), settings.Resolution);
+            Assert.Equal("1920 x 1080", ResolutionVar(settings).val);
+            Assert.Equal((1920, 1080), (Screen.width, Screen.height));
+        }
+
+        [Fact]
+        public void TheControllerLetterboxesTheUICameraWhenItWakes()
+        {
+            StandInPlayer.Reset();
+            StandInPlayer.SetDisplay(1600, 1200);
+            var camera = MakeUICamera();
+
+            new GameObject("Controller").AddComponent<UICameraViewportController>();
+
+            Assert.Equal(new Rect(0f, 0.125f, 1f, 0.75f), camera.rect);
         }
 
         [Fact]

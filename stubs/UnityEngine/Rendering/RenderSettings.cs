@@ -69,7 +69,7 @@ namespace UnityEngine.Rendering
     public enum AmbientMode
     {
         Skybox = 0,
-        Trilight = 1
+        Flat = 3
     }
 
     public enum DefaultReflectionMode
