@@ -59,9 +59,9 @@ namespace Carbon.Core.Unity
         [MethodImpl(MethodImplOptions.NoInlining)]
         void ICoTaskRegistry.UnregisterCoTask(string name)
         {
-            // Removing the entry does not end an enumerator already handed out; that loop keeps
-            // running while its context's Running stays true.
-            mContexts.Remove(name);
+            // Removing the entry ends the enumerators already handed out once their current wait
+            // ends.
+            if (mContexts.Remove(name, out var context)) context.Running = false;
             OnCoroutineRemoved?.Invoke(name);
         }
 
@@ -75,9 +75,10 @@ namespace Carbon.Core.Unity
                 return;
             }
 
-            // Only the stored period changes; the coroutine waits on the WaitForSecondsRealtime
-            // held in the context.
+            // The coroutine waits on the WaitForSecondsRealtime held in the context, so its wait
+            // time changes too; a wait already begun keeps its end.
             context.PeriodMS = periodMS;
+            context.WaitForSecondsRealtime.waitTime = periodMS / 1000f;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -127,15 +128,17 @@ namespace Carbon.Core.Unity
                     // With FEATURE_PROFILE_MARK undefined both scope calls compile away entirely.
                     OnScopeBegin(context.ProfilingHooks.ScopeName);
                     context.EntryPoint();
-                    // If EntryPoint throws, this EndSample is skipped and the profiler sample
-                    // opened above stays open.
-                    OnScopeEnd();
                 }
                 catch (Exception ex)
                 {
                     // An exception from the handler itself is not caught here and ends this
                     // coroutine.
                     context.ExceptionHandler(ex);
+                }
+                finally
+                {
+                    // Ends the sample opened above even when EntryPoint throws.
+                    OnScopeEnd();
                 }
 
                 // Yields the same wait object every pass rather than allocating one per iteration.

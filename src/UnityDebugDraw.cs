@@ -176,24 +176,28 @@ namespace Carbon.Core.Unity
         private int ReserveGroupSubIndexForThread(int threadId)
         {
 
-            // The cache and the duration group's lists are shared across threads, so reads and
-            // writes stay under the lock.
+            // The cache, the tick flags and the groups' lists are shared across threads, so reads
+            // and writes stay under the lock.
             lock(mLockObject)
             {
                 int subIndex;
                 if(!mThreadIdToGroupSubIndex.TryGetValue(threadId, out subIndex))
                 {
-                    // Always the first duration group; BeginTick must have created it, or this
-                    // index throws.
-                    var group = mDurationGroups[0];
-
-                    // A slot is one placeholder vertex and colour, and its index is the vertex
-                    // count at the time of reservation.
-                    subIndex = group.Verts.Count;
-                    group.Verts.Add(default(Vector3));
-                    group.Colors.Add(default(Color32));
-
+                    // A thread's first reservation since BeginTick takes the next slot after those
+                    // taken this tick; the slot indexes mThreadInTick and every group's staged and
+                    // output lists.
+                    subIndex = mThreadIdToGroupSubIndex.Count;
                     mThreadIdToGroupSubIndex.Add(threadId, subIndex);
+
+                    while(mThreadInTick.Count <= subIndex)
+                    {
+                        mThreadInTick.Add(false);
+                    }
+
+                    foreach(var group in mGroups)
+                    {
+                        AddThreadSlots(group, subIndex);
+                    }
                 }
 
                 return subIndex;
@@ -280,7 +284,7 @@ namespace Carbon.Core.Unity
                 }
 
                 // The main thread takes slot 0 again each tick, before any partial tick takes one.
-                mThreadIdToGroupSubIndex.Add(Clock.ThreadId, 0);
+                ReserveGroupSubIndexForThread(Clock.ThreadId);
             }
         }
 
@@ -299,24 +303,8 @@ namespace Carbon.Core.Unity
                 }
 
 
-                // Only a thread's first partial tick since BeginTick takes a slot, the next after
-                // those taken this tick; the slot indexes mThreadInTick and every group's staged
-                // and output lists.
-                if (!mThreadIdToGroupSubIndex.ContainsKey(Clock.ThreadId))
-                {
-                    int slot = mThreadIdToGroupSubIndex.Count;
-                    mThreadIdToGroupSubIndex.Add(Clock.ThreadId, slot);
-
-                    while(mThreadInTick.Count <= slot)
-                    {
-                        mThreadInTick.Add(false);
-                    }
-
-                    foreach(var group in mGroups)
-                    {
-                        AddThreadSlots(group, slot);
-                    }
-                }
+                // Only a thread's first partial tick or timed context since BeginTick takes a slot.
+                ReserveGroupSubIndexForThread(Clock.ThreadId);
             }
         }
 
@@ -325,7 +313,7 @@ namespace Carbon.Core.Unity
         {
             lock (mLockObject)
             {
-                // Throws if this thread never ran BeginPartialTick since the last cache clear.
+                // Throws if this thread took no slot since the last cache clear.
                 mThreadInTick[mThreadIdToGroupSubIndex[Clock.ThreadId]] = true;
             }
         }
@@ -453,11 +441,15 @@ namespace Carbon.Core.Unity
             // order.
             int groupIndex = (int)opacity;
 
-            for(i = mGroups.Count; i <= groupIndex; i++)
+            // Any thread may create a context, and Present walks the groups, so under the lock.
+            lock(mLockObject)
             {
-                // Every created group receives the caller's draw space, even those made only to
-                // fill the gap.
-                CreateDebugDrawGroup((DrawOpacity)i, drawSpace, GetCameraEvent((DrawOpacity)i));
+                for(i = mGroups.Count; i <= groupIndex; i++)
+                {
+                    // Every created group receives the caller's draw space, even those made only to
+                    // fill the gap.
+                    CreateDebugDrawGroup((DrawOpacity)i, drawSpace, GetCameraEvent((DrawOpacity)i));
+                }
             }
 
             return groupIndex;
@@ -543,7 +535,7 @@ namespace Carbon.Core.Unity
 
         /// <summary>
         /// Drops the duration groups whose lifetime has run out by now. The first duration group
-        /// (lifetime -1) only counts reserved sub-indices and is kept.
+        /// (lifetime -1) holds no shapes and is kept.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ClearOldDurations()

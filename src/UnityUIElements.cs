@@ -56,10 +56,11 @@ namespace Carbon.Core.Unity
                 mAlphaSlider.RealValue = new Real(mSelectedColour.a * 255.0f);
 
                 // Every set recomputes both the RGB and HSV sliders, so both views stay in step
-                // with the last colour written.
+                // with the last colour written; a grey keeps the hue slider and a black keeps the
+                // saturation slider too, since the colour holds no value for them.
                 UnityEngine.Color.RGBToHSV(mSelectedColour, out float hue, out float saturation, out float brightness);
-                mHueSlider.RealValue        = new Real(hue * 360.0f);
-                mSaturationSlider.RealValue = new Real(saturation * 100.0f);
+                if (saturation > 0f) mHueSlider.RealValue = new Real(hue * 360.0f);
+                if (brightness > 0f) mSaturationSlider.RealValue = new Real(saturation * 100.0f);
                 mBrightnessSlider.RealValue = new Real(brightness * 100.0f);
             }
         }
@@ -197,8 +198,8 @@ namespace Carbon.Core.Unity
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool DoColourSlider(SliderTextFieldCombo slider, out float scaledValue)
         {
-            // The dirty flag is what slider.OnGUI returns, which is whether the value lies within
-            // range, not whether it changed.
+            // The dirty flag is what slider.OnGUI returns: whether the value changed to one
+            // within range.
             WrapWithHorizontalBox(slider.OnGUI, out bool dirty);
 
             scaledValue = slider.FloatValue;
@@ -297,6 +298,7 @@ namespace Carbon.Core.Unity
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool OnGUI()
         {
+            float startValue = mFloatValue;
             using (new GUILayout.HorizontalScope())
             {
                 if (mLabel != null)
@@ -349,9 +351,8 @@ namespace Carbon.Core.Unity
                     GUIUtility.keyboardControl = -1;
                 }
 
-                // Returns whether the value is within min..max, so an in-range value reports true
-                // every frame.
-                return IsValidValue(mFloatValue);
+                // Returns whether typing or the slider changed the value to one within min..max.
+                return mFloatValue != startValue && IsValidValue(mFloatValue);
             }
         }
 

@@ -55,7 +55,7 @@ namespace Carbon.Core.Unity.Tests
             StandInPlayer.RunFrames(10);
             Assert.True(ended > 0 && drained > 0);
 
-            // Update drains a removal without stopping it, so "drained" goes on after Stop.
+            // Unregistering ends the task's own loop, so "drained" ends too.
             registry.UnregisterCoTask("drained");
             StandInPlayer.RunFrame();
             registry.UnregisterCoTask("ended");
@@ -64,7 +64,33 @@ namespace Carbon.Core.Unity.Tests
             int drainedAtStop = drained;
             StandInPlayer.RunFrames(30);
             Assert.Equal(endedAtStop, ended);
-            Assert.True(drained > drainedAtStop);
+            Assert.Equal(drainedAtStop, drained);
+        }
+
+        [Fact]
+        public void UnregisteringEndsACoroutineAlreadyHandedOut()
+        {
+            var store = new CoroutineStore();
+            ICoTaskRegistry registry = store;
+            int calls = 0;
+            registry.RegisterCoTask("t", () => ++calls, e => { }, 50, null);
+            var routine = store.Start("t");
+            Assert.True(routine.MoveNext());
+            registry.UnregisterCoTask("t");
+            Assert.False(routine.MoveNext());
+            Assert.Equal(1, calls);
+        }
+
+        [Fact]
+        public void AModifiedPeriodIsTheOneWaited()
+        {
+            var start = TestSupport.Boot();
+            ICoTaskRegistry registry = start.CoroutineStore;
+            int calls = 0;
+            registry.RegisterCoTask("t", () => ++calls, e => { }, 1000, null);
+            registry.ModifyCoTaskPeriod("t", 100);
+            StandInPlayer.RunFrames(1 + 60);
+            Assert.InRange(calls, 10, 11);
         }
 
         [Fact]

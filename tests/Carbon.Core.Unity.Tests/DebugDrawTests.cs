@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
@@ -105,6 +106,36 @@ namespace Carbon.Core.Unity.Tests
                 // The worker gets slot 1 again each tick, not a new slot.
                 Assert.Equal(new Vector3(0f, 52f, 0f), Verts(1)[0]);
                 Assert.Equal(4, Verts(1).Count);
+            }
+        }
+
+        [Fact]
+        public void TheMainThreadsPartialTickAndAWorkersEarlierTimedContextUseTheirSlot()
+        {
+            TestSupport.Boot();
+            Instance.BeginPartialTick();
+            Instance.EndPartialTick();
+            for (int frame = 0; frame < 3; ++frame)
+            {
+                Exception error = null;
+                var worker = new Thread(() =>
+                {
+                    try
+                    {
+                        Drawer.CreateScopedUnityDrawContext(DrawCoordinates.ScreenSpacePixel, DrawOpacity.ShapesNoDepthOccludeTernary, 0.5f);
+                        Instance.BeginPartialTick();
+                        var context = Drawer.CreateScopedUnityDrawContext(DrawCoordinates.ScreenSpacePixel, DrawOpacity.ShapesNoDepthOccludeTernary);
+                        context.DrawLine(new Vector3(0f, 50f, 0f), new Vector3(10f, 50f, 0f), 4f, kRed);
+                        Instance.EndPartialTick();
+                    }
+                    catch (Exception e) { error = e; }
+                });
+                worker.Start();
+                worker.Join();
+                StandInPlayer.RunFrame();
+
+                Assert.Null(error);
+                Assert.Equal(new Vector3(0f, 52f, 0f), Verts(1)[0]);
             }
         }
     }

@@ -166,6 +166,22 @@ namespace Carbon.Core.Unity.Tests
         }
 
         [Fact]
+        public void ColourSelectorReportsOnlyFramesThatChangedTheColour()
+        {
+            var start = TestSupport.Boot();
+            start.DebugService.OffsetFromTop = 1000;
+            var selector = new ColourSelectorIMGUI { SelectedColour = new Color(1f, 0.5f, 0f, 1f) };
+            bool dirty = false;
+            start.IMGUIService.Register(new Probe { Draw = () => dirty |= selector.DoColourSelectorGUI() });
+            StandInPlayer.RunFrame();
+            Assert.False(dirty);
+
+            var green = GUI.StandInDrawn.Where(c => c.Kind == "HorizontalSlider").ElementAt(1).Rect;
+            Click(new Vector2(green.x, green.center.y));
+            Assert.True(dirty);
+        }
+
+        [Fact]
         public void SliderComboParsesTypedTextOnBlurAndFormatsSliderMoves()
         {
             var start = TestSupport.Boot();
