@@ -481,6 +481,13 @@ namespace Carbon.Core.Unity {
             this.mQueuedLoadContainers.Add(loaderContainer);
         }
 
+        /// <summary>
+        /// The started load of the bundle that has not finished yet, or null.
+        /// </summary>
+        internal AssetBundleLoaderContainer FindActiveLoad(string bundlePath) {
+            return this.mActiveLoadContainers.Find(c => c.IsLoading && c.AssetBundlePath.Equals(bundlePath));
+        }
+
         public void CancelQueuedLoad(string bundlePath) {
             if (this.mQueuedLoadContainers.Count == 0) { return; }
 
@@ -538,14 +545,16 @@ namespace Carbon.Core.Unity {
         }
 
         /// <summary>
-        /// A GameObject or Texture type gives the answer straight away; any other type is decided
-        /// by comparing the guid's file extension with the extensions that type allows.
+        /// A Types value gives the answer straight away; an attribute type is decided by comparing
+        /// the guid's file extension with the extensions that type allows.
         /// </summary>
         public static bool IsAssetATexture(StreamableAssetDescriptor assetDescriptor) {
             if (assetDescriptor is null) return false;
 
             switch (assetDescriptor.propertyValueType) {
                 case UnityStreamableAssetTypePropertyAttribute.Types.GameObject:
+                case UnityStreamableAssetTypePropertyAttribute.Types.Video:
+                case UnityStreamableAssetTypePropertyAttribute.Types.Scene:
                     return false;
                 case UnityStreamableAssetTypePropertyAttribute.Types.Texture:
                     return true;
@@ -560,12 +569,13 @@ namespace Carbon.Core.Unity {
         }
 
         public static bool IsAssetATexture(string assetPath) {
-            // Builds a throwaway descriptor typed as Texture, so this overload returns true for
-            // any non-null path.
+            // Builds a throwaway descriptor whose type allows the texture extensions, so the
+            // path's extension decides.
             return IsAssetATexture(new StreamableAssetDescriptor() {
                                        bundlePath = assetPath,
                                        assetGuid = assetPath,
-                                       propertyValueType = UnityStreamableAssetTypePropertyAttribute.Types.Texture
+                                       propertyValueType = new UnityStreamableAssetTypePropertyAttribute(
+                                           string.Join(";", kValidTextureAssetExtensions), typeof(Texture))
                                    }
                                   );
         }
@@ -575,6 +585,8 @@ namespace Carbon.Core.Unity {
 
             switch (assetDescriptor.propertyValueType) {
                 case UnityStreamableAssetTypePropertyAttribute.Types.GameObject:
+                case UnityStreamableAssetTypePropertyAttribute.Types.Texture:
+                case UnityStreamableAssetTypePropertyAttribute.Types.Scene:
                     return false;
                 case UnityStreamableAssetTypePropertyAttribute.Types.Video:
                     return true;
@@ -586,11 +598,12 @@ namespace Carbon.Core.Unity {
         }
 
         public static bool IsAssetAVideo(string assetPath) {
-            // Typed as Video, so this overload returns true for any non-null path.
+            // Typed by the video extensions, so the path's extension decides.
             return IsAssetAVideo(new StreamableAssetDescriptor() {
                                      bundlePath = assetPath,
                                      assetGuid = assetPath,
-                                     propertyValueType = UnityStreamableAssetTypePropertyAttribute.Types.Video
+                                     propertyValueType = new UnityStreamableAssetTypePropertyAttribute(
+                                         string.Join(";", kValidVideoExtensions), null)
                                  }
                                 );
         }
@@ -600,6 +613,8 @@ namespace Carbon.Core.Unity {
 
             switch (assetDescriptor.propertyValueType) {
                 case UnityStreamableAssetTypePropertyAttribute.Types.GameObject:
+                case UnityStreamableAssetTypePropertyAttribute.Types.Texture:
+                case UnityStreamableAssetTypePropertyAttribute.Types.Video:
                     return false;
                 case UnityStreamableAssetTypePropertyAttribute.Types.Scene:
                     return true;
@@ -611,11 +626,12 @@ namespace Carbon.Core.Unity {
         }
 
         public static bool IsAssetAScene(string assetPath) {
-            // Typed as Scene, so this overload returns true for any non-null path.
+            // Typed by the scene extension, so the path's extension decides.
             return IsAssetAScene(new StreamableAssetDescriptor() {
                                        bundlePath = assetPath,
                                        assetGuid = assetPath,
-                                       propertyValueType = UnityStreamableAssetTypePropertyAttribute.Types.Scene
+                                       propertyValueType = new UnityStreamableAssetTypePropertyAttribute(
+                                           kValidUnitySceneExtension, null)
                                    }
                                   );
         }

@@ -134,10 +134,14 @@ namespace Carbon.Core.Unity
         /// </summary>        
         public T LoadAsset<T>(StreamableAssetDescriptor desc) where T : UnityEngine.Object
         {
-            // A failed blocking bundle load returns null and no asset container is created.
+            // A failed blocking bundle load returns null and no asset container is created. A load
+            // already in flight is finished now rather than started a second time; with no load
+            // pending, this one starts with a fresh promise.
             if ( this.mLoadedBundle == null )
             {
-                var bundleLoader = new AssetBundleLoaderContainer(this.mBundleManager, this.mBundlePath, this);
+                if (this.mBundleLoadState != BundleLoadState.Loading) { this.OnBundleStartLoad(); }
+                var bundleLoader = this.mBundleManager.FindActiveLoad(this.mBundlePath)
+                                   ?? new AssetBundleLoaderContainer(this.mBundleManager, this.mBundlePath, this);
                 if (!bundleLoader.Load(isBlocking: true))
                 {
                     return null;
@@ -173,14 +177,17 @@ namespace Carbon.Core.Unity
                 // If the bundle load is pending or in progress, wait for it to load..
                 if (this.State == BundleLoadState.Loading || this.State == BundleLoadState.Queued)
                 {
-                    // The container is created once the bundle promise resolves, and it replaces
-                    // any container already cached for this guid.
+                    // The container is created once the bundle promise resolves, unless one is
+                    // already cached for this guid; a cancelled load answers with no asset.
                     this.mLoadPromise.Then(() => {
-                                               container = new StreamableAssetContainer(this.LoadedBundle, desc);
-                                               this.mLoadedAssets[desc.assetGuid] = container;
+                                               if (!this.mLoadedAssets.TryGetValue(desc.assetGuid, out container))
+                                               {
+                                                   container = new StreamableAssetContainer(this.LoadedBundle, desc);
+                                                   this.mLoadedAssets[desc.assetGuid] = container;
+                                               }
                                                container.LoadAssetAsync(loadedCallback);
                                            }
-                                          );
+                                          ).Catch(_ => loadedCallback?.Invoke(desc, null));
                 }
                 // .. otherwise, otherwise if the bundle hasn't yet been loaded, begin an async load
                 else if (this.State == BundleLoadState.Idle)
@@ -194,7 +201,7 @@ namespace Carbon.Core.Unity
                             this.mLoadedAssets[desc.assetGuid] = container;
                             container.LoadAssetAsync(loadedCallback);
                         }
-                    );
+                    ).Catch(_ => loadedCallback?.Invoke(desc, null));
                 }
                 else
                 {

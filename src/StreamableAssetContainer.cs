@@ -89,18 +89,23 @@ namespace Carbon.Core.Unity
 
         public void LoadAssetAsync(AsyncLoadCompletedCallback loadCallback)
         {
-            // Only one async request can be in flight; a second call is logged and its callback is
-            // never invoked.
+            // Only one async request can be in flight; a second call joins it, and its callback is
+            // invoked with the same result.
             if (this.mActiveBundleRequest.IsNotNull())
             {
-                Debug.LogError($"Beginning a new request for {this.mDescriptor.AssetGuid()}, but the previous is still in progress");
+                this.mCachedLoadCallback += loadCallback;
                 return;
             }
 
             this.mCachedLoadCallback = loadCallback;
             this.mActiveBundleRequest = LoadObjectFromBundleAsync(this.mAssetBundle, this.mDescriptor);
-            // The completion handler is hooked after the request starts; if the request is null,
-            // as for an unsupported type, this line throws.
+            // A null request, as for an unsupported type, answers the callback at once with no asset.
+            if (this.mActiveBundleRequest == null)
+            {
+                loadCallback?.Invoke(this.mDescriptor, null);
+                return;
+            }
+
             this.mActiveBundleRequest.completed += this.OnAssetCreationRequestCompleted;
         }
 
@@ -118,12 +123,12 @@ namespace Carbon.Core.Unity
 
         private void OnAssetCreationRequestCompleted(UnityEngine.AsyncOperation asyncOperation)
         {
+            UnityEngine.Object result = this.mActiveBundleRequest.asset;
+            // The request is cleared before the callback, so the callback can start another
+            // load.
+            this.mActiveBundleRequest = null;
             if (this.mCachedLoadCallback != null)
             {
-                UnityEngine.Object result = this.mActiveBundleRequest.asset;
-                // The request is cleared before the callback, so the callback can start another
-                // load.
-                this.mActiveBundleRequest = null;
                 this.mCachedLoadCallback(this.mDescriptor, result);
             }
         }

@@ -243,5 +243,77 @@ namespace Carbon.Core.Unity.Tests
             Assert.True(manager.IsBundleLoaded(kFx));
             Assert.False(manager.IsBundleLoadedOrLoading(kMissing));
         }
+
+        [Fact]
+        public void AsyncAssetRequestsAreAllAnswered()
+        {
+            var manager = BootWithBundles();
+            var spark = Desc(kFx, "Assets/FX/Spark.txt", kText);
+            var answers = new List<UnityEngine.Object>();
+            StreamableAssetContainer.AsyncLoadCompletedCallback answer = (desc, asset) => answers.Add(asset);
+
+            // two requests while the bundle loads, one whose type allows no .txt, two once loaded
+            manager.LoadAssetAsync<TextAsset>(spark, answer);
+            manager.LoadAssetAsync<TextAsset>(spark, answer);
+            manager.LoadAssetAsync<Texture2D>(Desc("Bundles/q0", "Assets/Q/q0.txt", new UnityStreamableAssetTypePropertyAttribute(".png", typeof(Texture2D))), answer);
+            StandInPlayer.RunFrames(3);
+            manager.LoadAssetAsync<TextAsset>(spark, answer);
+            manager.LoadAssetAsync<TextAsset>(spark, answer);
+            StandInPlayer.RunFrames(2);
+
+            Assert.Equal(5, answers.Count);
+            Assert.Equal(4, answers.FindAll(a => a is TextAsset).Count);
+        }
+
+        [Fact]
+        public void AsyncAssetRequestsHearOfACancelledOrFailedBundleLoad()
+        {
+            var manager = BootWithBundles();
+            var answers = new List<UnityEngine.Object>();
+            StreamableAssetContainer.AsyncLoadCompletedCallback answer = (desc, asset) => answers.Add(asset);
+
+            manager.LoadBundleAsync(kFx, default);
+            manager.LoadAssetAsync<TextAsset>(Desc(kFx, "Assets/FX/Spark.txt", kText), answer);
+            manager.UnloadBundle(kFx, false);
+            manager.LoadAssetAsync<TextAsset>(Desc(kMissing, "Assets/None.txt", kText), answer);
+            StandInPlayer.RunFrames(3);
+
+            Assert.Equal(new UnityEngine.Object[] { null, null }, answers);
+        }
+
+        [Fact]
+        public void BlockingAssetLoadTakesOverTheBundleLoadInFlightOrAfterAnUnload()
+        {
+            var manager = BootWithBundles();
+            var log = new ErrorLog();
+            Debug.unityLogger.logHandler = log;
+
+            manager.LoadBundleAsync(kFx, default);
+            StandInPlayer.RunFrame();
+            var spark = manager.LoadAssetBlocking<TextAsset>(Desc(kFx, "Assets/FX/Spark.txt", kText));
+            StandInPlayer.RunFrames(2);
+            manager.UnloadBundle(kFx, false);
+            manager.LoadAssetBlocking<TextAsset>(Desc(kFx, "Assets/FX/Spark.txt", kText));
+
+            Assert.Equal("Assets/FX/Spark.txt", spark.text);
+            Assert.Empty(log.Errors);
+            Assert.True(manager.LoadBundleBlocking(kFx, default) != null);
+        }
+
+        [Fact]
+        public void AssetKindChecksReadTheExtensionOrTheType()
+        {
+            Assert.True(AssetBundleManager.IsAssetATexture("Assets/Art/Rock.PNG"));
+            Assert.False(AssetBundleManager.IsAssetATexture(kCrate));
+            Assert.True(AssetBundleManager.IsAssetAVideo("Assets/Intro.mp4"));
+            Assert.False(AssetBundleManager.IsAssetAVideo("Assets/Art/Rock.png"));
+            Assert.True(AssetBundleManager.IsAssetAScene("Assets/Master.unity"));
+            Assert.False(AssetBundleManager.IsAssetAScene(kCrate));
+
+            var video = Desc(kProps, "Assets/Intro.mp4", Types.Video);
+            Assert.False(AssetBundleManager.IsAssetATexture(video));
+            Assert.False(AssetBundleManager.IsAssetAScene(video));
+            Assert.False(AssetBundleManager.IsAssetAVideo(Desc(kProps, "Assets/Master.unity", Types.Scene)));
+        }
     }
 }

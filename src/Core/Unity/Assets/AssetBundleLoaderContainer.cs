@@ -14,6 +14,7 @@ namespace Carbon.Core.Unity
         private readonly string mAssetBundlePath;
         private readonly AssetBundleTicket mCachedTicket;
         private Promise<AssetBundle> mPromise;
+        private AssetBundleCreateRequest mRequest;
         private BundleLoadState mState = BundleLoadState.Idle;
 
         // --- Properties ---
@@ -63,8 +64,9 @@ namespace Carbon.Core.Unity
         }
 
         /// <summary>
-        /// Blocking: reads the bundle now and returns whether it loaded. Otherwise queues this
-        /// container with the manager and returns true.
+        /// Blocking: reads the bundle now, finishing this container's async load if one is in
+        /// flight, and returns whether it loaded. Otherwise queues this container with the manager
+        /// and returns true.
         /// </summary>
         public bool Load(bool isBlocking)
         {
@@ -75,7 +77,7 @@ namespace Carbon.Core.Unity
             }
 
             mState = BundleLoadState.Loading;
-            var bundle = AssetBundle.LoadFromFile(BundleFilePath(mAssetBundlePath));
+            var bundle = mRequest != null ? mRequest.assetBundle : AssetBundle.LoadFromFile(BundleFilePath(mAssetBundlePath));
             OnLoadCompleted(bundle);
             return bundle != null;
         }
@@ -94,8 +96,8 @@ namespace Carbon.Core.Unity
                 return;
             }
 
-            var request = AssetBundle.LoadFromFileAsync(BundleFilePath(mAssetBundlePath));
-            request.completed += operation => OnLoadCompleted(request.assetBundle);
+            mRequest = AssetBundle.LoadFromFileAsync(BundleFilePath(mAssetBundlePath));
+            mRequest.completed += operation => OnLoadCompleted(mRequest.assetBundle);
         }
 
         /// <summary>
@@ -120,6 +122,12 @@ namespace Carbon.Core.Unity
 
         private void OnLoadCompleted(AssetBundle bundle)
         {
+            if (mState != BundleLoadState.Loading)
+            {
+                // Already finished: a blocking load took over the load in flight.
+                return;
+            }
+
             if (bundle == null)
             {
                 // A failed load cancels the ticket's load (its Catch handlers hear of it and the
